@@ -1,0 +1,43 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+/// <summary>
+/// Base for usable items. Subclasses set isNetworkActive in Awake.
+/// </summary>
+public class Item : NetworkBehaviour
+{
+    [HideInInspector]
+    public ItemsManager itemsManager;
+    [HideInInspector]
+    public CarControllerBA carController;
+    [HideInInspector]
+    public RaceCarController raceCarController;
+    [HideInInspector]
+    public NetworkPlayerController netController;
+    [HideInInspector]
+    public bool isNetworkActive;
+
+    /// <summary>
+    /// In GetItemAttached, true spawns the item on targets[0] and false on targets[1].
+    /// </summary>
+    public bool collidesWithBoxes = true;
+
+    public virtual void Initialize(ItemsManager itemsManager)
+    {
+        this.itemsManager = itemsManager;
+        carController = itemsManager.carController;
+        raceCarController = itemsManager.raceCarController;
+        netController = itemsManager.networkPlayerController;
+    }
+
+    public virtual void Fire()
+    {
+
+    }
+
+    public virtual void DestroyEffect()
+    {
+
+    }
+
+}
