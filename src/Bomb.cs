@@ -46,7 +46,7 @@ public class Bomb : NetworkBehaviour
         {
             if (isNetworkActive)
             {
-                itemsManager.networkPlayerController.CallRpcStopCar();
+                itemsManager.networkPlayerController.RpcStopCar();
             }
             else
             {

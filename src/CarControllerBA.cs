@@ -438,11 +438,11 @@ public class CarControllerBA : MonoBehaviour
                 {
                     if (steer > 0)
                     {
-                        network_player_controller.CallCmdPlaySteerAnimation(1);
+                        network_player_controller.CmdPlaySteerAnimation(1);
                     }
                     else
                     {
-                        network_player_controller.CallCmdPlaySteerAnimation(-1);
+                        network_player_controller.CmdPlaySteerAnimation(-1);
                     }
                 }
 
@@ -463,7 +463,7 @@ public class CarControllerBA : MonoBehaviour
                 }
                 else
                 {
-                    network_player_controller.CallCmdPlaySteerAnimation(0);
+                    network_player_controller.CmdPlaySteerAnimation(0);
                 }
                 
             }
@@ -494,7 +494,7 @@ public class CarControllerBA : MonoBehaviour
                     }
                     else
                     {
-                        network_player_controller.CallCmdRestartTransformCar();
+                        network_player_controller.CmdRestartTransformCar();
                     }
                 }
             }
@@ -599,11 +599,11 @@ public class CarControllerBA : MonoBehaviour
             {
                 if (steer > 0)
                 {
-                    network_player_controller.CallCmdPlaySteerAnimation(1);
+                    network_player_controller.CmdPlaySteerAnimation(1);
                 }
                 else
                 {
-                    network_player_controller.CallCmdPlaySteerAnimation(-1);
+                    network_player_controller.CmdPlaySteerAnimation(-1);
                 }
             }
         }
@@ -622,7 +622,7 @@ public class CarControllerBA : MonoBehaviour
             }
             else
             {
-                network_player_controller.CallCmdPlaySteerAnimation(0);
+                network_player_controller.CmdPlaySteerAnimation(0);
             }
 
 
@@ -710,7 +710,7 @@ public class CarControllerBA : MonoBehaviour
             {
                 if (!turbo_trails_left.activeInHierarchy || !turbo_trails_right.activeInHierarchy)
                 {
-                    network_player_controller.CallCmdTurboTrial(true);
+                    network_player_controller.CmdTurboTrial(true);
                 }
             }
 
@@ -784,7 +784,7 @@ public class CarControllerBA : MonoBehaviour
             {
                 if (turbo_trails_left.activeInHierarchy || turbo_trails_right.activeInHierarchy)
                 {
-                    network_player_controller.CallCmdTurboTrial(false);
+                    network_player_controller.CmdTurboTrial(false);
                 }
             }
         }

@@ -18,7 +18,7 @@ public class Item : NetworkBehaviour
     public bool isNetworkActive;
 
     /// <summary>
-    /// In GetItemAttached, true spawns the item on targets[0] and false on targets[1].
+    /// False lets the item pass through item boxes without hiding them.
     /// </summary>
     public bool collidesWithBoxes = true;
 

@@ -40,7 +40,7 @@ public class ItemBomba : Item
                                     // Spawns the bomb for clients, then tells them by RPC to
                                     // attach it to the target's bomb support.
                                     itemsManager.SpawnObject(bomb.gameObject);                                    
-                                    targetItemsManager.networkPlayerController.CallRpcFindObjectAndSetParent(bomb.GetComponent<NetworkIdentity>().netId, SupportPosition.BOMB);
+                                    targetItemsManager.networkPlayerController.RpcFindObjectAndSetParent(bomb.GetComponent<NetworkIdentity>().netId, SupportPosition.BOMB);
                                 }
                                 // Points the bomb at the target's manager so the explosion stops
                                 // the target, not the thrower.
@@ -54,8 +54,8 @@ public class ItemBomba : Item
 
         if (isNetworkActive)
         {
-            netController.CallRpcHideItemsUI();
-            netController.CallRpcPlayItemSound((int)itemsManager.availableItem, false);
+            netController.RpcHideItemsUI();
+            netController.RpcPlayItemSound((int)itemsManager.availableItem, false);
         }
         else
         {

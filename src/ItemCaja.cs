@@ -44,7 +44,7 @@ public class ItemCaja : Item
 
             if (isNetworkActive)
             {
-                collision.transform.GetComponent<NetworkPlayerController>().CallRpcStopCar();
+                collision.transform.GetComponent<NetworkPlayerController>().RpcStopCar();
             }
             else
             {
@@ -72,7 +72,7 @@ public class ItemCaja : Item
     public override void Initialize(ItemsManager itemsManager)
     {
         base.Initialize(itemsManager);
-        // Targets are reset before parenting to targets[1], which AssignTarget can replace.
+        // Targets are reset before parenting to targets[1].
         itemsManager.supportOfItems.ResetTargets();
         transform.SetParent(itemsManager.supportOfItems.targets[1].transform);
         transform.localPosition = new Vector3(0, 0, -0.4f);
@@ -89,8 +89,8 @@ public class ItemCaja : Item
 
         if (isNetworkActive)
         {
-            netController.CallRpcHideItemsUI();
-            netController.CallRpcPlayItemSound((int)itemsManager.availableItem, false);
+            netController.RpcHideItemsUI();
+            netController.RpcPlayItemSound((int)itemsManager.availableItem, false);
         }
         else
         {

@@ -33,7 +33,7 @@ public class ItemCampoDeFuerza : Item
         if (isNetworkActive && isServer)
         {
             // Clients attach the field to the car's base support.
-            netController.CallRpcFindObjectAndSetParent(GetComponent<NetworkIdentity>().netId, SupportPosition.BASE);
+            netController.RpcFindObjectAndSetParent(GetComponent<NetworkIdentity>().netId, SupportPosition.BASE);
         }
     }
 
@@ -50,7 +50,7 @@ public class ItemCampoDeFuerza : Item
         {
             if (isNetworkActive)
             {
-                other.transform.parent.parent.GetComponent<NetworkPlayerController>().CallRpcStopCar();
+                other.transform.parent.parent.GetComponent<NetworkPlayerController>().RpcStopCar();
             }
             else
             {
@@ -77,7 +77,7 @@ public class ItemCampoDeFuerza : Item
             if (isServer)
             {
                 itemsManager.currentItem = null;
-                netController.CallRpcStopItemSound();
+                netController.RpcStopItemSound();
             }
         }
 		else
@@ -111,9 +111,9 @@ public class ItemCampoDeFuerza : Item
         {
             if (isNetworkActive)
             {
-                netController.CallRpcIncreaseVelocityByTime(timeToDestroy, 0);
-                netController.CallRpcHideItemsUI();
-                netController.CallRpcPlayItemSound((int)itemsManager.availableItem, true);
+                netController.RpcIncreaseVelocityByTime(timeToDestroy, 0);
+                netController.RpcHideItemsUI();
+                netController.RpcPlayItemSound((int)itemsManager.availableItem, true);
             }
             else if (!itemsManager.isIA)
             {

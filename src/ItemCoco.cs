@@ -58,7 +58,7 @@ public class ItemCoco : Item {
         {
             // Clients need the slot and the triple flag to parent the coconut the same way the
             // server did.
-            netController.CallRpcInitializeItem(GetComponent<NetworkIdentity>().netId, supportPosition, hasItemMultiple);
+            netController.RpcInitializeItem(GetComponent<NetworkIdentity>().netId, supportPosition, hasItemMultiple);
         }
     }
 
@@ -95,7 +95,7 @@ public class ItemCoco : Item {
             {
                 if (isNetworkActive)
                 {
-                    collision.transform.GetComponent<NetworkPlayerController>().CallRpcStopCar();
+                    collision.transform.GetComponent<NetworkPlayerController>().RpcStopCar();
                 }
                 else
                 {
@@ -135,10 +135,10 @@ public class ItemCoco : Item {
         {
             if (isNetworkActive)
             {
-                other.transform.parent.parent.GetComponent<NetworkPlayerController>().CallRpcStopCar();
+                other.transform.parent.parent.GetComponent<NetworkPlayerController>().RpcStopCar();
                 // Clients must release the support slot too, or their counter and slot layout
                 // drift from the server's.
-                CallRpcBackCounterAndAdjustPosition();
+                RpcBackCounterAndAdjustPosition();
             }
             else
             {
@@ -263,7 +263,7 @@ public class ItemCoco : Item {
             {
                 if ( isNetworkActive && isServer )
                 {
-                    netController.CallRpcHideItemsUI();
+                    netController.RpcHideItemsUI();
                 }
                 else if ( !isNetworkActive && !itemsManager.isIA )
                 {

@@ -34,16 +34,16 @@ public class ItemCocoMultiple : Item {
 
         if (isNetworkActive)
         {
-            netController.CallRpcResetTargets();
+            netController.RpcResetTargets();
         }
 
         for (int i = 0; i < 3; i++)
         {
             itemsList.Add(Instantiate(GameStore.instance.items_prefab[2]).GetComponent<ItemCoco>());
             // Each coconut takes slot i, so the support needs at least three targets.
-            itemsList[i].NetworksupportPosition = (SupportPosition)i;
+            itemsList[i].supportPosition = (SupportPosition)i;
             itemsList[i].itemMultiple = this;
-            itemsList[i].NetworkhasItemMultiple = true;
+            itemsList[i].hasItemMultiple = true;
             itemsList[i].Initialize(itemsManager);
         }
     }
@@ -60,7 +60,7 @@ public class ItemCocoMultiple : Item {
 
                 if (isNetworkActive)
                 {
-                    itemsList[itemsList.Count - 1].CallRpcFire();
+                    itemsList[itemsList.Count - 1].RpcFire();
                 }
 
                 itemsList.RemoveAt(itemsList.Count - 1);
@@ -86,12 +86,12 @@ public class ItemCocoMultiple : Item {
                     itemsManager.SpawnObject(item.gameObject);
                 }
 
-                netController.CallRpcPlayItemSound(10, false);
+                netController.RpcPlayItemSound(10, false);
             }
 
             if (isNetworkActive)
             {
-                netController.CallRpcHideItemsUI();
+                netController.RpcHideItemsUI();
             }
             else if (!itemsManager.isIA)
             {

@@ -28,8 +28,8 @@ public class ItemIman : Item {
 
         if (isNetworkActive && isServer)
         {
-            netController.CallRpcResetTargets();
-            netController.CallRpcFindObjectAndSetParent(GetComponent<NetworkIdentity>().netId, SupportPosition.CENTER);
+            netController.RpcResetTargets();
+            netController.RpcFindObjectAndSetParent(GetComponent<NetworkIdentity>().netId, SupportPosition.CENTER);
         }
     }
 
@@ -72,7 +72,7 @@ public class ItemIman : Item {
 
             if (isNetworkActive)
             {
-                netController.CallRpcStopItemSound();
+                netController.RpcStopItemSound();
             }
             else
             {
@@ -92,7 +92,7 @@ public class ItemIman : Item {
         {
             if (isNetworkActive)
             {
-                netController.CallRpcStaticShowItemsUI(type);
+                netController.RpcStaticShowItemsUI(type);
             }
             else
             {
@@ -126,10 +126,10 @@ public class ItemIman : Item {
         {
             if (isNetworkActive)
             {   
-                netController.CallRpcHideItemsUI();
+                netController.RpcHideItemsUI();
                 // The sound index is read from availableItem, so this must run before it is
                 // cleared below.
-                netController.CallRpcPlayItemSound((int)itemsManager.availableItem, true);
+                netController.RpcPlayItemSound((int)itemsManager.availableItem, true);
                 Invoke("EnableCollider", 1.1f);
             }
             else if(!itemsManager.isIA)

@@ -44,8 +44,8 @@ public class ItemManchaDeAceite : Item {
             {
                 if (isNetworkActive)
                 {
-                    itemManager.networkPlayerController.CallRpcResaveCar();
-                    itemManager.networkPlayerController.CallRpcPlayItemSound(9, false);
+                    itemManager.networkPlayerController.RpcResaveCar();
+                    itemManager.networkPlayerController.RpcPlayItemSound(9, false);
                 }
                 else 
                 {
@@ -83,7 +83,7 @@ public class ItemManchaDeAceite : Item {
 
         if (isNetworkActive)
         {
-            netController.CallRpcEmitAceite();
+            netController.RpcEmitAceite();
         }
         else if (!itemsManager.isIA)
         {
@@ -97,7 +97,7 @@ public class ItemManchaDeAceite : Item {
 
         if (isNetworkActive)
         {
-            netController.CallRpcPlayItemSound(8, false);
+            netController.RpcPlayItemSound(8, false);
         }
         else
         {
@@ -112,7 +112,7 @@ public class ItemManchaDeAceite : Item {
 
         if (isNetworkActive)
         {
-            netController.CallRpcHideItemsUI();
+            netController.RpcHideItemsUI();
         }
         else if (!itemsManager.isIA)
         {

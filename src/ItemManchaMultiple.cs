@@ -42,7 +42,7 @@ public class ItemManchaMultiple : Item
         {
             if (isNetworkActive)
             {
-                netController.CallRpcHideItemsUI();
+                netController.RpcHideItemsUI();
             }
             else if (!itemsManager.isIA)
             {
@@ -56,7 +56,7 @@ public class ItemManchaMultiple : Item
         {
             if (isNetworkActive)
             {
-                netController.CallRpcUpdateItemsAmmountUI(itemsManager.availableItem, fireCount);
+                netController.RpcUpdateItemsAmmountUI(itemsManager.availableItem, fireCount);
             }
             else if (!itemsManager.isIA)
             {

@@ -42,7 +42,7 @@ public class ItemMelonMultiple : Item
         // UI handling. Slots 0 to 2 come from the loop index.
         for (int i = 0; i < 3; i++)
         {
-            GameObject melon = Instantiate(GameStore.instance.items_prefab[(int)ItemType.MELON],itemsManager.myT);
+            GameObject melon = Instantiate(GameStore.instance.items_prefab[(int)ItemType.MELON],itemsManager.transform);
             itemsList.Add(melon.GetComponent<ItemMelon>());
             itemsList[i].supportPosition = (SupportPosition)i;
             itemsList[i].itemMultiple = this;

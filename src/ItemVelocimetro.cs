@@ -18,8 +18,8 @@ public class ItemVelocimetro : Item {
     }
     public override void Fire () {
         if (isNetworkActive) {
-            netController.CallRpcIncreaseVelocityByTime(duration, impulse);
-            netController.CallRpcPlayItemSound(6, false);
+            netController.RpcIncreaseVelocityByTime(duration, impulse);
+            netController.RpcPlayItemSound(6, false);
         } else {
             carController.IncreaseVelocityByTime(duration);
             AudioManager.instance.PlayItemSound(itemsManager.audioSource, 6, false);
@@ -28,7 +28,7 @@ public class ItemVelocimetro : Item {
         // parent clears them once its last child has fired.
         if (!itemVelocimetroMultiple) {
             if (isNetworkActive) {
-                netController.CallRpcHideItemsUI();
+                netController.RpcHideItemsUI();
             } else if (!itemsManager.isIA) {
                 UIManager.instance.HideItemsUI();
             }

@@ -50,7 +50,7 @@ public class ItemVelocimetroMultiple : Item {
         // remaining count, for example 2 and then 1.
         if (velocimetros.Count == 0) {
             if (isNetworkActive) {
-                netController.CallRpcHideItemsUI ();
+                netController.RpcHideItemsUI ();
             } else if (!itemsManager.isIA) {
                 UIManager.instance.HideItemsUI ();
             }
@@ -58,7 +58,7 @@ public class ItemVelocimetroMultiple : Item {
             Destroy (this.gameObject);
         } else {
             if (isNetworkActive) {
-                netController.CallRpcUpdateItemsAmmountUI (itemsManager.availableItem, velocimetros.Count);
+                netController.RpcUpdateItemsAmmountUI (itemsManager.availableItem, velocimetros.Count);
             } else if (!itemsManager.isIA) {
                 UIManager.instance.UpdateItemsAmmountUI (itemsManager.availableItem, velocimetros.Count);
             }

@@ -8,7 +8,7 @@ using UnityEngine.Networking;
 /// Per-car item state. Item selection and firing go through the server when networked, and run
 /// locally otherwise.
 /// </summary>
-public class ItemsManager : MonoBehaviour {
+public partial class ItemsManager : MonoBehaviour {
 
     public List<Item> currentItemList = new List<Item>();
     public ItemType selectedItem = ItemType.NULL;
@@ -77,7 +77,7 @@ public class ItemsManager : MonoBehaviour {
                 // a network controller, Fire runs directly.
                 if (networkPlayerController) {
                     if (isLocalPlayer) {
-                        networkPlayerController.CallCmdFireItem ();
+                        networkPlayerController.CmdFireItem ();
                     }
                 } else {
                     Fire ();
@@ -94,7 +94,7 @@ public class ItemsManager : MonoBehaviour {
     public void FireFromUI () {
         if (networkPlayerController) {
             if (isLocalPlayer) {
-                networkPlayerController.CallCmdFireItem ();
+                networkPlayerController.CmdFireItem ();
             }
         } else {
             Fire ();
@@ -127,7 +127,7 @@ public class ItemsManager : MonoBehaviour {
             // A networked client asks the server to promote the selected item. The server or an
             // offline game moves it from selected to available directly.
             if (isNetworkActive && !isServer) {
-                networkPlayerController.CallCmdActivateItem ();
+                networkPlayerController.CmdActivateItem ();
             } else {
                 availableItem = selectedItem;
                 selectedItem = ItemType.NULL;
@@ -173,7 +173,7 @@ public class ItemsManager : MonoBehaviour {
                 ItemType item = availableItem;
                 availableItem = ItemType.NULL;
                 if (isNetworkActive) {
-                    networkPlayerController.CallRpcHideItemsUI ();
+                    networkPlayerController.RpcHideItemsUI ();
                 } else if (!isIA) {
                     UIManager.instance.HideItemsUI ();
                 }
@@ -299,7 +299,7 @@ public class ItemsManager : MonoBehaviour {
 
         if (!isIA) {
             if (isNetworkActive) {
-                networkPlayerController.CallRpcShowItemsUI (selectedItem);
+                networkPlayerController.RpcShowItemsUI (selectedItem);
             } else {
                 UIManager.instance.ShowItemsUI (selectedItem, this, true);
             }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Networking;
 using UnityEngine.Networking;
 
 /// <summary>
@@ -155,7 +154,7 @@ public class RaceCarController : MonoBehaviour
         {
             if (LobbyManagerController.instance.local_player.isServer)
             {
-                GetComponent<NetworkPlayerController>().CallRpcUpdateCurrentAndPreviousNodes(currentNode, previousNode);
+                GetComponent<NetworkPlayerController>().RpcUpdateCurrentAndPreviousNodes(currentNode, previousNode);
             }
         }
     }
@@ -214,7 +213,7 @@ public class RaceCarController : MonoBehaviour
                     {
                         if (LobbyManagerController.instance.isNetworkActive && LobbyManagerController.instance.local_player.isServer)
                         {
-                            GetComponent<NetworkPlayerController>().CallRpcUpdateFinishPlayerBehaviour();
+                            GetComponent<NetworkPlayerController>().RpcUpdateFinishPlayerBehaviour();
                         }
                         else
                         {
@@ -277,7 +276,7 @@ public class RaceCarController : MonoBehaviour
         }
         if (GetComponent<NetworkPlayerController>().isServer)
         {            
-            GetComponent<NetworkPlayerController>().CallRpcResetCar(currentNode, previousNode);
+            GetComponent<NetworkPlayerController>().RpcResetCar(currentNode, previousNode);
         }        
     }
 

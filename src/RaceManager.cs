@@ -184,7 +184,7 @@ public class RaceManager : Singleton<RaceManager>
             // and calls PrepareNetworkRace.
             if (!(LobbyManagerController.instance).isNetworkActive)
             {
-                if (UIManager.instance.SelectedMode == RaceMode.Single)
+                if (UIManager.instance.SelectedMode == RaceMode.SinglePlayer)
                 {
                     PrepareSingleRace();
                 }
@@ -207,7 +207,7 @@ public class RaceManager : Singleton<RaceManager>
         {
             AudioManager.instance.BackgroundFadeOutTransition(0.0f);
             AudioManager.instance.CarStartTransition(0);
-            if (UIManager.instance.SelectedMode == RaceMode.Single)
+            if (UIManager.instance.SelectedMode == RaceMode.SinglePlayer)
             {
                 UIManager.instance.DelGas(1);
             }
@@ -666,7 +666,7 @@ public class RaceManager : Singleton<RaceManager>
         // empty lobby does not count as finished. The UI is shown through the first player's RPC.
         if (LobbyManagerController.instance.players_loaded.Count == LobbyManagerController.instance.players_finish_race.Count && LobbyManagerController.instance.players_loaded.Count != 0)
         {
-            LobbyManagerController.instance.players_loaded[0].GetComponent<NetworkPlayerController>().CallRpcShowRaceEndUI();
+            LobbyManagerController.instance.players_loaded[0].GetComponent<NetworkPlayerController>().RpcShowRaceEndUI();
         }
 
     }

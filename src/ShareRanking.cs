@@ -10,7 +10,7 @@ using UnityEngine.SceneManagement;
 public class ShareRanking : MonoBehaviour
 {
 
-    private string url = "https://api.ranking-portal.example/api/web/ranking";
+    [SerializeField] private string url = "https://api.ranking-portal.example/api/web/ranking";
     public string charset = "abcdefghijklmnopqrstuvwxyz0123456789";
     public Text WebDirecction;
 

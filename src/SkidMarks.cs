@@ -79,7 +79,7 @@ public class SkidMarks : MonoBehaviour
                     //instantiate in network too
                     if (net_controller && net_controller.isLocalPlayer)
                     {
-                        net_controller.CallCmdCarSkid(true);
+                        net_controller.CmdCarSkid(true);
                     }
                 }
                 car_sound.PlaySkidAudio(true);
@@ -91,7 +91,7 @@ public class SkidMarks : MonoBehaviour
                 //destroy in the network too
                 if (net_controller && net_controller.isLocalPlayer)
                 {
-                    net_controller.CallCmdCarSkid(false);
+                    net_controller.CmdCarSkid(false);
                 }
                 car_sound.PlaySkidAudio(false);
                 skidding = false;

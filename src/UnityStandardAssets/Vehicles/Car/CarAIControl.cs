@@ -8,7 +8,7 @@ namespace UnityStandardAssets.Vehicles.Car
     /// AI driver: picks a speed from the brake condition, then steers at the target. When a feeler
     /// ray hits something, it steers away from the obstacle instead.
     /// </summary>
-    [RequireComponent(typeof(CarController))]
+    [RequireComponent(typeof(CarControllerBA))]
     public class CarAIControl : MonoBehaviour
     {
         [SerializeField] [Range(0, 1)] private float m_CautiousSpeedFactor = 0.05f;               // percentage of max speed to use when being maximally cautious
@@ -36,7 +36,7 @@ namespace UnityStandardAssets.Vehicles.Car
 
 
         private float m_RandomPerlin;             // A random value for the car to base its wander on (so that AI cars don't all wander the same way)
-        private CarController m_CarController;     // The car controller we want to use.
+        private CarControllerBA m_CarController;     // The car controller we want to use.
         private float m_AvoidOtherCarTime;        // time until which to avoid another car (used when crashing into something)
         private float m_AvoidOtherCarSlowdown;    // how much to slow down due to colliding with another car, whilst avoiding
         private float m_AvoidPathOffset;          // direction (-1 or 1) in which to offset path to avoid other car, whilst avoiding
@@ -51,7 +51,7 @@ namespace UnityStandardAssets.Vehicles.Car
         private void Awake()
         {
             // get the car controller reference
-            m_CarController = GetComponent<CarController>();
+            m_CarController = GetComponent<CarControllerBA>();
 
             // give the random perlin a random value
             m_RandomPerlin = UnityEngine.Random.value*100;
@@ -326,13 +326,13 @@ namespace UnityStandardAssets.Vehicles.Car
                 float angle;
                 Vector3 forw = transform.forward;
                 // Above 10% of max speed, the velocity direction replaces the facing, so a slide
-                // counts as turning. Example: MaxSpeed 100 means above 10.
-                if (m_Rigidbody.velocity.magnitude > m_CarController.MaxSpeed*0.1f)
+                // counts as turning. Example: max_speed 100 means above 10.
+                if (m_Rigidbody.velocity.magnitude > m_CarController.max_speed*0.1f)
                 {
                     forw = m_Rigidbody.velocity;
                 }
 
-                desiredSpeed = m_CarController.MaxSpeed;
+                desiredSpeed = m_CarController.max_speed;
 
                 // now it's time to decide if we should be slowing down...
                 switch (m_BrakeCondition)
@@ -351,9 +351,9 @@ namespace UnityStandardAssets.Vehicles.Car
                             float cautiousnessRequired = Mathf.InverseLerp(0, m_CautiousMaxAngle,
                                                                            Mathf.Max(spinningAngle,
                                                                                      approachingCornerAngle));
-                            // Example: cautiousness 0.5, MaxSpeed 100, factor 0.05 gives Lerp(100,
+                            // Example: cautiousness 0.5, max_speed 100, factor 0.05 gives Lerp(100,
                             // 5, 0.5) = 52.5.
-                            desiredSpeed = Mathf.Lerp(m_CarController.MaxSpeed, m_CarController.MaxSpeed*m_CautiousSpeedFactor,
+                            desiredSpeed = Mathf.Lerp(m_CarController.max_speed, m_CarController.max_speed*m_CautiousSpeedFactor,
                                                       cautiousnessRequired);
                             break;
                         }
@@ -375,7 +375,7 @@ namespace UnityStandardAssets.Vehicles.Car
                             // if it's different to our current angle, we need to be cautious (i.e. slow down) a certain amount
                             float cautiousnessRequired = Mathf.Max(
                                 Mathf.InverseLerp(0, m_CautiousMaxAngle, spinningAngle), distanceCautiousFactor);
-                            desiredSpeed = Mathf.Lerp(m_CarController.MaxSpeed, m_CarController.MaxSpeed*m_CautiousSpeedFactor,
+                            desiredSpeed = Mathf.Lerp(m_CarController.max_speed, m_CarController.max_speed*m_CautiousSpeedFactor,
                                                       cautiousnessRequired);
                             break;
                         }
