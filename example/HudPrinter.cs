@@ -13,7 +13,8 @@ public class HudPrinter
     {
         public string Name;
         public ItemType Selected = ItemType.NULL, Available = ItemType.NULL;
-        public bool Stopped, Boosted, Bombed, Shielded, Finished;
+        public bool Stopped, Boosted, Bombed, Shielded, Finished, Driver, OffRoad;
+        public string Route;
         public int Laps = -1, Position;
     }
 
@@ -65,7 +66,7 @@ public class HudPrinter
 
     string Name(GameObject car)
     {
-        if (car == s.Player) return "You";
+        if (car == s.Player) return "Your kart";
         var character = car.GetComponent<CarControllerBA>().selected_character;
         return $"AI-{s.Cars.Where(c => c.GetComponent<CarAIController>()).ToList().IndexOf(car) + 1} (character {character})";
     }
@@ -105,8 +106,18 @@ public class HudPrinter
         if (boosted != k.Boosted && (k.Boosted = boosted)) { Boosts++; Line($"{k.Name} is boosted (top speed {control._item_top_speed} km/h)"); }
         bool bombed = items.bombTarget.childCount > 0;
         if (bombed != k.Bombed && (k.Bombed = bombed)) Line($"{k.Name} carries a bomb");
+        bool offRoad = control._out_side_road_wheels > 0;
+        if (offRoad != k.OffRoad && (k.OffRoad = offRoad)) Line($"{k.Name} runs onto the off-road strip (outSideRoad: top speed falls)");
         bool shielded = items.currentItem is ItemCampoDeFuerza;
         if (shielded != k.Shielded && (k.Shielded = shielded)) Line($"{k.Name} raises a force field");
+        var ai = car.GetComponent<CarAIController>();
+        var brain = ai ? SceneBuilder.Get<IntelligentBehavior>(ai, "intellBehavior") : null;
+        if (brain != null && !k.Driver && (k.Driver = true))
+            Line($"{k.Name} is driven by {brain.GetType().Name} with {SceneBuilder.Get<DifficultyLevelsFactory>(brain, "diffLevelFactory").GetType().Name} and {brain.carControl.GetType().Name}");
+        string node = race.CurrentNodeWayPoint ? race.CurrentNodeWayPoint.name : null;
+        string route = node == "WP03_A1" ? "the outer road" : node == "WP03_B1" ? "the off-road shortcut" : null;
+        if (route != null && route != k.Route) Line($"{k.Name} takes {route} at the fork");
+        if (route != null || (node != null && !node.StartsWith("WP03"))) k.Route = route;
         if (race.lapsToGive != k.Laps)
         {
             if (k.Laps > race.lapsToGive && !player) { AILaps++; Line($"{k.Name} completes a lap, {race.lapsToGive} left"); }

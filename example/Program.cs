@@ -22,27 +22,28 @@ public static class Program
         var s = SceneBuilder.Build(mode);
         var hud = new HudPrinter(s);
         var person = new Person(s);
-        hud.Line($"Scene: {mode}, {s.Race.numberOfCars} karts, {s.Race.lapsRace} laps, {s.Waypoints.Count} waypoints, {s.Boxes.Count} item boxes");
+        hud.Line($"Scene: {mode}, {(mode == RaceMode.MultiPlayer ? "the lobby's players" : $"{s.Cars.Count} karts")}, {s.Race.lapsRace} laps, " +
+                 $"{s.Waypoints.Count} waypoints with a fork at {s.BranchNode.name}, {s.Boxes.Count} item boxes");
         return mode == RaceMode.MultiPlayer ? Multiplayer(s, hud, person) : Race(s, hud, person);
     }
 
     /// <summary>Runs the player loop with the person at the wheel until done() or the time cap.</summary>
-    public static bool Drive(RaceScene s, HudPrinter hud, Person person, Func<bool> done, float seconds)
+    public static bool Drive(HudPrinter hud, Person person, Func<bool> done, float seconds)
     {
         float end = Time.time + seconds;
         while (!done())
         {
             if (Time.time >= end) return false;
-            person.Act();
+            person?.Act();
             Host.Step();
-            hud.Observe();
+            hud?.Observe();
         }
         return true;
     }
 
     static int Race(RaceScene s, HudPrinter hud, Person person)
     {
-        bool ended = Drive(s, hud, person, () => s.UI.end_race_ui.activeSelf, RaceCapSeconds);
+        bool ended = Drive(hud, person, () => s.UI.end_race_ui.activeSelf, RaceCapSeconds);
         Host.Run(1);
         hud.Observe();
         if (!ended)
@@ -70,7 +71,7 @@ public static class Program
         hud.Line($"Lobby: '{s.Profile.player_name}' presses Host (server '{s.Lobby.server_name}', port {s.Lobby.server_port})");
         s.Lobby.HostRace();
         hud.Observe();
-        bool ended = Drive(s, hud, person, () => s.UI.end_race_ui.activeSelf, RaceCapSeconds);
+        bool ended = Drive(hud, person, () => s.UI.end_race_ui.activeSelf, RaceCapSeconds);
         Host.Run(1);
         hud.Observe();
         if (!ended)
@@ -81,11 +82,11 @@ public static class Program
         hud.Line("End panel: the host presses Exit");
         s.UI.exit_net_race();
         hud.Observe();
-        bool back = Drive(s, hud, person, () => s.Lobby.lobby_ui.activeSelf && !s.UI.loading_ui.activeSelf, 10);
+        bool back = Drive(hud, person, () => s.Lobby.lobby_ui.activeSelf && !s.UI.loading_ui.activeSelf, 10);
         hud.Line(back ? "Back in the lobby" : "Did not return to the lobby");
         hud.Line("Join panel: listening for LAN servers");
         s.Lobby.ListenServers();
-        bool listed = Drive(s, hud, person, () => s.Lobby.servers_container.childCount > 0, 5);
+        bool listed = Drive(hud, person, () => s.Lobby.servers_container.childCount > 0, 5);
         Host.Run(2);
         hud.Observe();
         hud.Summary();

@@ -118,7 +118,7 @@ public static class SceneBuilder
         return go;
     }
 
-    static Sprite Sprite(string name) => new Sprite { name = name };
+    static Sprite Sprite(string name) => new Sprite(name);
     static Texture2D Texture(string name) => new Texture2D(4, 4, TextureFormat.RGBA32, false) { name = name };
     static AudioClip Clip(string name) => new AudioClip(name);
 
@@ -297,7 +297,7 @@ public static class SceneBuilder
     {
         var root = Prefab(name);
         root.tag = "Player";
-        Body(root, 130, false, true);
+        Body(root, 950, false, true);
         var sources = Enumerable.Range(0, 5).Select(_ => root.AddComponent<AudioSource>()).ToArray();
         if (net)
         {
@@ -317,7 +317,8 @@ public static class SceneBuilder
         bottom.tag = "Player";
         var capsule = bottom.AddComponent<CapsuleCollider>();
         capsule.radius = 0.45f;
-        capsule.height = 0.9f;
+        capsule.height = 2f;
+        capsule.direction = 2;
 
         var wheels = new WheelCollider[4];
         var skids = new SkidMarks[4];
@@ -370,6 +371,7 @@ public static class SceneBuilder
         car.turbo_trails_right.AddComponent<ParticleSystem>();
         car._is_user_control = !ai;
         car._steer_helper = 0.5f;
+        car.wheels_ground_offset = 0.7f;
         Set(car, "finish_race", true);
 
         var support = Obj<SupportOfItems>("SupportOfItems", root, new Vector3(0, 0.5f, 0));
@@ -439,7 +441,7 @@ public static class SceneBuilder
 
         var audio = Obj("AudioManager", null, default, false);
         s.Audio = audio.AddComponent<AudioManager>();
-        s.Audio.audio_mixers = new[] { "master", "music", "effects", "cars" }.Select(n => new AudioMixer { name = n }).ToArray();
+        s.Audio.audio_mixers = new[] { "master", "music", "effects", "cars" }.Select(n => new AudioMixer(n)).ToArray();
         s.Audio.characters_audio_clip = Enumerable.Range(0, Characters).Select(i => new CharactersAudio
             { name = "character_" + i, victory = Clip("victory_" + i), hit = Clip("hit_" + i) }).ToArray();
         s.Audio.items_clips = Enumerable.Range(0, 13).Select(i => Clip("item_" + (ItemType)i)).ToArray();
@@ -465,9 +467,9 @@ public static class SceneBuilder
         store.car_cuban_textures = Skins("cuban", 13);
         store.car_wheels_textures = Enumerable.Range(0, 3).Select(i => (Texture)Texture("wheels_" + i)).ToArray();
         store.character_stats = Enumerable.Range(0, Characters).Select(i => new Characters_Stats
-            { name = "character_" + i, weight = 120 + 5 * i, break_force = 400, down_force = 0.05f, sound_pitch_min = 0.05f, sound_pitch_max = 0.1f }).ToArray();
+            { name = "character_" + i, weight = 900 + 20 * i, break_force = 2000, down_force = 0.05f, sound_pitch_min = 0.05f, sound_pitch_max = 0.1f }).ToArray();
         store.engines_stats = Enumerable.Range(0, 3).Select(i => new Engines_Stats
-            { name = "engine_" + i, max_speed = 66 + 3 * i, acceleration = 160 + 10 * i, items_max_speed = 95, items_max_acceleration = 320, sound_pitch_min = 0.05f, sound_pitch_max = 0.1f }).ToArray();
+            { name = "engine_" + i, max_speed = 66 + 3 * i, acceleration = 1100 + 50 * i, items_max_speed = 95, items_max_acceleration = 1800, sound_pitch_min = 0.05f, sound_pitch_max = 0.1f }).ToArray();
         store.wheels_stats = Enumerable.Range(0, 3).Select(i => new Wheels_Stats
             { name = "wheels_" + i, steer_angle = 30, sideway_stiffness = 1f + 0.1f * i, sound_pitch_min = 0.02f, sound_pitch_max = 0.05f }).ToArray();
         store.user_wheels_stats = store.wheels_stats.Select(w => { w.steer_angle = 28; return w; }).ToArray();
@@ -594,7 +596,7 @@ public static class SceneBuilder
         ("WP04", 78, 46), ("WP05", 45, 52), ("WP06", 5, 52), ("WP07", -35, 52), ("WP08", -66, 46),
         ("WP09", -82, 22), ("WP10", -82, -18), ("WP11", -68, -44), ("WP12", -35, -52),
     };
-    public const float WaypointHeight = 0.4f;
+    public const float WaypointHeight = 0.5f;
 
     static void BuildTrack(RaceScene s)
     {

@@ -54,8 +54,7 @@ public class NetworkSyncTransform : NetworkBehaviour
         lastRotation = transform.localEulerAngles;
         lookForward = transform.forward;
 
-        // Runs on every copy, including the controlling one. Every interval it snaps the car to
-        // the last synced position and rotation.
+        // Every interval the other copies snap the car to the last synced position and rotation.
         StartCoroutine("UpdatePosAndRotOverTime");
     }
 
@@ -199,7 +198,8 @@ public class NetworkSyncTransform : NetworkBehaviour
         while (true)
         {
             yield return new WaitForSeconds(update_pos_rot_interval);
-            UpdatePosAndRot(true);
+            if (!IsMaster)
+                UpdatePosAndRot(true);
             yield return true;
         }
     }

@@ -10,7 +10,7 @@ namespace ProBuilder2.Common
     public static class pb_Constant
     {
         private static Material defaultMaterial;
-        public static Material DefaultMaterial => defaultMaterial ??= new Material { name = "Default_Prototype" };
+        public static Material DefaultMaterial => defaultMaterial ??= new Material("Default_Prototype");
     }
 
     public class pb_Face

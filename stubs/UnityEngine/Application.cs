@@ -41,7 +41,7 @@ namespace UnityEngine
         {
             if (quitRequested) return;
             quitRequested = true;
-            Engine.Broadcast("OnApplicationQuit");
+            Engine.Broadcast("OnApplicationQuit", false);
         }
         public static void OpenURL(string url) => lastOpenedURL = url;
 

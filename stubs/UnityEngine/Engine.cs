@@ -21,10 +21,11 @@ namespace UnityEngine
         public static void Run(int frames) { for (int i = 0; i < frames; i++) Engine.Step(); }
         public static bool RunUntil(Func<bool> condition, float maxSeconds)
         {
-            double end = Time.now + maxSeconds;
-            while (!condition())
+            // The limit counts frames of 0.02 s, so a paused game (timeScale 0) still stops.
+            long frames = (long)Math.Ceiling(maxSeconds / Time.Frame - 1e-6);
+            for (long i = 0; !condition(); i++)
             {
-                if (Time.now >= end - 1e-9) return false;
+                if (i >= frames) return false;
                 Engine.Step();
             }
             return true;
@@ -33,6 +34,7 @@ namespace UnityEngine
         {
             bool wasLive = root.Live;
             root.isAsset = true;
+            Engine.version++;
             if (wasLive) Engine.ActivationChanged(root, false);
         }
         public static void SetActiveScene(int buildIndex) => SceneManagement.SceneManager.activeIndex = buildIndex;
@@ -46,6 +48,7 @@ namespace UnityEngine
         static readonly List<(Object obj, double due)> destroys = new List<(Object, double)>();
         static readonly List<(int frame, Action act)> deferred = new List<(int, Action)>();
         internal static int frame;
+        internal static int version; // bumped on any change of the scene's structure
         static double fixedAccum;
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
@@ -109,10 +112,17 @@ namespace UnityEngine
             }
         }
 
-        internal static void Broadcast(string name)
+        // Start runs before a behaviour's first FixedUpdate, Update or LateUpdate.
+        static void RunStarts()
         {
             foreach (var mb in LiveBehaviours())
-                if (FindMethod(mb.GetType(), name) != null && mb.isEnabledLive) Send(mb, name);
+                if (!mb.started && mb.isEnabledLive) { mb.started = true; Send(mb, "Start"); }
+        }
+
+        internal static void Broadcast(string name, bool startedOnly = true)
+        {
+            foreach (var mb in LiveBehaviours())
+                if ((mb.started || !startedOnly) && FindMethod(mb.GetType(), name) != null && mb.isEnabledLive) Send(mb, name);
         }
 
         // ---------------- lifecycle ----------------
@@ -167,6 +177,7 @@ namespace UnityEngine
         static void Kill(Object o, bool messages)
         {
             if (o.destroyed) return;
+            version++;
             if (o is GameObject go)
             {
                 foreach (var ch in go.transform.children.ToArray()) Kill(ch.go, messages);
@@ -200,22 +211,22 @@ namespace UnityEngine
         internal static void Step()
         {
             Input.BeginFrame();
-            foreach (var mb in LiveBehaviours())
-                if (!mb.started && mb.isEnabledLive) { mb.started = true; Send(mb, "Start"); }
 
             fixedAccum += Time.Frame * Time.timeScale;
             while (fixedAccum >= Time.Frame - 1e-6)
             {
                 fixedAccum -= Time.Frame;
                 Time.inFixed = true;
-                try { Broadcast("FixedUpdate"); Physics.Step(Time.Frame); }
+                try { RunStarts(); Broadcast("FixedUpdate"); Physics.Step(Time.Frame); }
                 finally { Time.inFixed = false; }
             }
 
+            RunStarts();
             Broadcast("Update");
             NetworkBehaviour.CheckSyncVars();
             RunCoroutines();
             RunInvokes();
+            RunStarts();
             Broadcast("LateUpdate");
             NetworkBehaviour.CheckSyncVars();
             RunDestroys();
@@ -339,6 +350,7 @@ namespace UnityEngine
             if (pos.HasValue) root.transform.position = pos.Value;
             if (rot.HasValue) root.transform.rotation = rot.Value;
             root.isAsset = false;
+            version++;
             if (root.Live) ActivationChanged(root, true);
             return (T)map[original];
         }

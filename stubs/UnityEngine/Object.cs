@@ -102,6 +102,7 @@ namespace UnityEngine
             if (destroyed || activeSelfFlag == value) return;
             bool before = Live;
             activeSelfFlag = value;
+            Engine.version++;
             bool after = Live;
             if (before != after) Engine.ActivationChanged(this, after);
         }
@@ -115,6 +116,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             c.go = this;
             components.Add(c);
+            Engine.version++;
             if (Live) Engine.Awaken(c);
             return c;
         }
@@ -182,28 +184,55 @@ namespace UnityEngine
 
     public class Transform : Component
     {
-        internal Vector3 localPos = Vector3.zero, localScl = Vector3.one;
-        internal Quaternion localRot = Quaternion.identity;
+        Vector3 lp = Vector3.zero, ls = Vector3.one;
+        Quaternion lr = Quaternion.identity;
         internal Transform parentTr;
         internal readonly List<Transform> children = new List<Transform>();
+        // World values, cached until this transform or a parent changes.
+        bool valid;
+        Vector3 wp, wsc;
+        Quaternion wr;
 
-        public Vector3 localPosition { get => localPos; set => localPos = value; }
-        public Quaternion localRotation { get => localRot; set => localRot = value.Normalized(); }
-        public Vector3 localScale { get => localScl; set => localScl = value; }
-        public Vector3 localEulerAngles { get => localRot.eulerAngles; set => localRot = Quaternion.Euler(value); }
+        internal Vector3 localPos { get => lp; set { lp = value; Invalidate(); } }
+        internal Quaternion localRot { get => lr; set { lr = value; Invalidate(); } }
+        internal Vector3 localScl { get => ls; set { ls = value; Invalidate(); } }
+        void Invalidate()
+        {
+            if (!valid) return;
+            valid = false;
+            foreach (var c in children) c.Invalidate();
+        }
+        void Ensure()
+        {
+            if (valid) return;
+            if (parentTr == null) { wp = lp; wr = lr; wsc = ls; }
+            else
+            {
+                parentTr.Ensure();
+                wp = parentTr.TransformPoint(lp);
+                wr = (parentTr.wr * lr).Normalized();
+                wsc = Vector3.Scale(parentTr.wsc, ls);
+            }
+            valid = true;
+        }
+
+        public Vector3 localPosition { get => lp; set => localPos = value; }
+        public Quaternion localRotation { get => lr; set => localRot = value.Normalized(); }
+        public Vector3 localScale { get => ls; set => localScl = value; }
+        public Vector3 localEulerAngles { get => lr.eulerAngles; set => localRot = Quaternion.Euler(value); }
 
         public Vector3 position
         {
-            get => parentTr == null ? localPos : parentTr.TransformPoint(localPos);
+            get { Ensure(); return wp; }
             set => localPos = parentTr == null ? value : parentTr.InverseTransformPoint(value);
         }
         public Quaternion rotation
         {
-            get => parentTr == null ? localRot : (parentTr.rotation * localRot).Normalized();
+            get { Ensure(); return wr; }
             set => localRot = (parentTr == null ? value : Quaternion.Inverse(parentTr.rotation) * value).Normalized();
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        internal Vector3 lossyScale => parentTr == null ? localScl : Vector3.Scale(parentTr.lossyScale, localScl);
+        internal Vector3 lossyScale { get { Ensure(); return wsc; } }
 
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 up => rotation * Vector3.up;
@@ -222,7 +251,9 @@ namespace UnityEngine
             bool wasLive = go.Live;
             parentTr?.children.Remove(this);
             parentTr = p;
+            Invalidate(); valid = false;
             p?.children.Add(this);
+            Engine.version++;
             if (worldPositionStays)
             {
                 position = wp; rotation = wr;
@@ -236,7 +267,8 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 p)
         {
-            Vector3 l = localPos + localRot * Vector3.Scale(localScl, p);
+            if (p.x == 0f && p.y == 0f && p.z == 0f) return position;
+            Vector3 l = lp + lr * Vector3.Scale(ls, p);
             return parentTr == null ? l : parentTr.TransformPoint(l);
         }
         public Vector3 InverseTransformPoint(Vector3 p)

@@ -41,7 +41,7 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        public bool enabled { get => enabledFlag; set => enabledFlag = value; }
+        public bool enabled { get => enabledFlag; set { if (enabledFlag != value) { enabledFlag = value; Engine.version++; } } }
         public bool isTrigger { get => trigger; set => trigger = value; }
         internal bool enabledFlag = true, trigger;
         public Vector3 center;
@@ -199,15 +199,23 @@ namespace UnityEngine
 
         internal static void Reset() => contacts.Clear();
 
+        // The live colliders and their rigidbodies, rebuilt when the scene's structure changes.
+        static int cachedVersion = -1;
+        static List<Collider> live = new List<Collider>();
+        static Dictionary<Collider, Rigidbody> bodyOf = new Dictionary<Collider, Rigidbody>();
         static List<Collider> LiveColliders()
         {
+            if (cachedVersion == Engine.version) return live;
             var l = new List<Collider>();
+            var map = new Dictionary<Collider, Rigidbody>();
             foreach (var go in Engine.Objects)
                 if (go.Live)
                     foreach (var c in go.components)
-                        if (c is Collider col && col.enabledFlag && !col.destroyed) l.Add(col);
+                        if (c is Collider col && col.enabledFlag && !col.destroyed) { l.Add(col); map[col] = col.attachedRigidbody; }
+            live = l; bodyOf = map; cachedVersion = Engine.version;
             return l;
         }
+        static Rigidbody BodyOf(Collider c) { LiveColliders(); return bodyOf.TryGetValue(c, out var rb) ? rb : c.attachedRigidbody; }
 
         // ---------------- queries ----------------
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) =>
@@ -249,11 +257,28 @@ namespace UnityEngine
             foreach (var c in LiveColliders())
             {
                 if (((1 << c.gameObject.layer) & mask) == 0 || (!triggers && c.trigger)) continue;
-                if (skip != null && c.attachedRigidbody == skip) continue;
+                if (skip != null && BodyOf(c) == skip) continue;
+                if (!NearRay(c, o, d, max)) continue;
                 if (RayShape(c, o, d, out float t, out Vector3 n) && t <= max)
                     l.Add(new RaycastHit { col = c, distance = t, point = o + d * t, normal = n });
             }
             return l;
+        }
+
+        // Quick test against the shape's bounding sphere.
+        static void Bounds(Collider c, out Vector3 center, out float radius)
+        {
+            if (c.IsBox) { center = c.WorldCenter; radius = c.HalfExtents.magnitude; }
+            else { c.Capsule(out var a, out var b, out float r); center = (a + b) * 0.5f; radius = (b - a).magnitude * 0.5f + r; }
+        }
+
+        static bool NearRay(Collider c, Vector3 o, Vector3 d, float max)
+        {
+            Bounds(c, out var center, out float radius);
+            Vector3 oc = center - o;
+            float t = Vector3.Dot(oc, d);
+            if (t + radius < 0f || t - radius > max) return false;
+            return oc.sqrMagnitude - t * t <= radius * radius + 1e-4f;
         }
 
         static bool RayShape(Collider c, Vector3 o, Vector3 d, out float t, out Vector3 n)
@@ -416,15 +441,16 @@ namespace UnityEngine
             Vector3 v = rb.velocity + rb.force / m * dt + rb.impulse / m;
             rb.force = rb.impulse = Vector3.zero;
             if (rb.useGravity) v.y -= Gravity * dt;
-            var own = cols.Where(c => c.attachedRigidbody == rb).ToList();
+            var own = cols.Where(c => BodyOf(c) == rb).ToList();
             var wheels = own.OfType<WheelCollider>().ToList();
             Transform tr = rb.transform;
-            float yawRate = 0f;
+            float yawRate = 0f; int groundedWheels = 0;
 
             if (wheels.Count > 0)
             {
                 foreach (var w in wheels) GroundWheel(w, rb);
                 var ground = wheels.Where(w => w.grounded).ToList();
+                groundedWheels = ground.Count;
                 Vector3 fwd = Vector3.ProjectOnPlane(tr.forward, Vector3.up).normalized, right = Vector3.Cross(Vector3.up, fwd);
                 if (ground.Count > 0 && fwd.sqrMagnitude > 0.5f)
                 {
@@ -477,6 +503,16 @@ namespace UnityEngine
             Vector3 w3 = rb.angularVelocity + Vector3.up * yawRate;
             if (rb.freezeRotation || rb.constraints.HasFlag(RigidbodyConstraints.FreezeRotation)) w3 = Vector3.zero;
             if (w3.sqrMagnitude > 1e-12f) tr.rotation = Quaternion.AngleAxis(w3.magnitude * dt * Mathf.Rad2Deg, w3) * tr.rotation;
+            if (groundedWheels >= 3 && !rb.freezeRotation)
+            {
+                // Wheels on the ground hold the body level, with the small pitch and roll that the
+                // suspension gives over the road's unevenness (under a degree).
+                Vector3 p = tr.position;
+                float pitch = (Mathf.PerlinNoise(p.x * 0.35f, p.z * 0.35f) - 0.5f) * 1.2f;
+                float roll = (Mathf.PerlinNoise(p.z * 0.35f + 31.7f, p.x * 0.35f + 11.3f) - 0.5f) * 1.2f;
+                tr.rotation = Quaternion.Euler(pitch, tr.eulerAngles.y, roll);
+                rb.angularVelocity = new Vector3(0f, rb.angularVelocity.y, 0f);
+            }
 
             // Rest on what is beneath: push the body up out of the ground and cancel its fall.
             float lift = 0f; bool touched = false;
@@ -520,7 +556,9 @@ namespace UnityEngine
         static void Contacts(List<Collider> cols)
         {
             var now = new Dictionary<(Collider, Collider), bool>();
-            var rbOf = cols.ToDictionary(c => c, c => c.attachedRigidbody);
+            var rbOf = cols.ToDictionary(c => c, c => BodyOf(c));
+            var bounds = new Dictionary<Collider, (Vector3 c, float r)>();
+            foreach (var c in cols) { Bounds(c, out var bc, out float br); bounds[c] = (bc, br); }
             for (int i = 0; i < cols.Count; i++)
                 for (int j = i + 1; j < cols.Count; j++)
                 {
@@ -531,6 +569,8 @@ namespace UnityEngine
                     if (a is WheelCollider || b is WheelCollider) continue;
                     bool trig = a.trigger || b.trigger;
                     if (!trig && !((ra != null && !ra.isKinematic) || (rb != null && !rb.isKinematic))) continue;
+                    var (ca, rA) = bounds[a]; var (cb, rB) = bounds[b];
+                    if ((ca - cb).sqrMagnitude > (rA + rB + 0.01f) * (rA + rB + 0.01f)) continue;
                     if (!Overlap(a, b, out var n, out var p, out float depth)) continue;
                     if (!trig && depth > 0.01f) Resolve(ra, rb, n, depth - 0.01f);
                     var key = (a, b);
