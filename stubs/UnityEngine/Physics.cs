@@ -505,12 +505,8 @@ namespace UnityEngine
             if (w3.sqrMagnitude > 1e-12f) tr.rotation = Quaternion.AngleAxis(w3.magnitude * dt * Mathf.Rad2Deg, w3) * tr.rotation;
             if (groundedWheels >= 3 && !rb.freezeRotation)
             {
-                // Wheels on the ground hold the body level, with the small pitch and roll that the
-                // suspension gives over the road's unevenness (under a degree).
-                Vector3 p = tr.position;
-                float pitch = (Mathf.PerlinNoise(p.x * 0.35f, p.z * 0.35f) - 0.5f) * 1.2f;
-                float roll = (Mathf.PerlinNoise(p.z * 0.35f + 31.7f, p.x * 0.35f + 11.3f) - 0.5f) * 1.2f;
-                tr.rotation = Quaternion.Euler(pitch, tr.eulerAngles.y, roll);
+                // Wheels on the ground hold the body level.
+                tr.rotation = Quaternion.Euler(0f, tr.eulerAngles.y, 0f);
                 rb.angularVelocity = new Vector3(0f, rb.angularVelocity.y, 0f);
             }
 

@@ -37,12 +37,23 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material[] mats = new Material[0];
+        [NonSerialized] bool instanced;
+        // As in Unity, reading material(s) gives this renderer its own copies of the shared ones.
+        Material[] Own()
+        {
+            if (!instanced)
+            {
+                instanced = true;
+                mats = Array.ConvertAll(mats, m => m == null ? null : new Material(m.name + " (Instance)") { mainTexture = m.mainTexture });
+            }
+            return mats;
+        }
         public Material material
         {
-            get => mats.Length > 0 ? mats[0] : null;
-            set { if (mats.Length > 0) mats[0] = value; else mats = new[] { value }; }
+            get => Own().Length > 0 ? mats[0] : null;
+            set { if (mats.Length > 0) mats[0] = value; else mats = new[] { value }; instanced = true; }
         }
-        public Material[] materials { get => mats; set => mats = value ?? new Material[0]; }
+        public Material[] materials { get => Own(); set { mats = value ?? new Material[0]; instanced = true; } }
     }
 
     public class MeshRenderer : Renderer { }
