@@ -70,10 +70,10 @@ public class SaveManager : MonoBehaviour
             }
             data_to_save.selected_profile = ProfileManager.instance.selected_profile;
         }
-        // The trial counter is only carried over, never reset.
+        // The trial counter only goes forward: a save before Protection has read it keeps the stored one.
         if (Protection.instance)
         {
-            data_to_save.timeCounter = Protection.instance.timeCounter;
+            data_to_save.timeCounter = Mathf.Max(data_to_save.timeCounter, Protection.instance.timeCounter);
         }
 
         Directory.CreateDirectory(Application.persistentDataPath + "/" + Application.version);
