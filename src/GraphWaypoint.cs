@@ -128,10 +128,10 @@ public class GraphWaypoint {
         if (sumWeight >= 1) { // there are multiple choices
             int choosedNode = 0; // safe access in the index zero
             int accumulatorImportance = 0; // that's watch if the accumulatorImportance > item
-            // The draw is a float in [1, sumWeight]. With weights 2,0,3 the running sums are
-            // 2,2,5, so a draw up to 2 picks the first neighbor and above 2 picks the third. A
-            // zero-weight neighbor is never chosen unless it comes first.
-            float choosenValue = UnityEngine.Random.Range(1, sumWeight); // gets a random number
+            // The draw is a float in [0, sumWeight]. With weights 2,0,3 the running sums are
+            // 2,2,5, so a draw up to 2 picks the first neighbor and above 2 picks the third: each
+            // neighbor in proportion to its weight, and a zero-weight one never.
+            float choosenValue = UnityEngine.Random.Range(0f, sumWeight); // gets a random number
             for (choosedNode = 0; choosedNode < neighbors.Count; choosedNode++) {
                 accumulatorImportance += neighbors[choosedNode].GetWeighNode;
 

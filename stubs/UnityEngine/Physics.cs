@@ -178,7 +178,7 @@ namespace UnityEngine
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Transform transform => col?.transform;
+        public Transform transform => col == null ? null : (col.attachedRigidbody != null ? col.attachedRigidbody.transform : col.transform);
         internal Collider collider => col;
     }
 

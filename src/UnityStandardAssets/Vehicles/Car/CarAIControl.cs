@@ -442,7 +442,7 @@ namespace UnityStandardAssets.Vehicles.Car
                 }
 
                 // feed input to the car controller.
-                m_CarController.Move(steerFactor, 0f, 0f, 0);
+                m_CarController.Move(steerFactor, accel, accel, 0f);
 
                 // if appropriate, stop driving when we're close enough to the target.
                 if (m_StopWhenTargetReached && localPosition.magnitude < m_ReachTargetThreshold)
