@@ -227,6 +227,7 @@ public static class SceneBuilder
                 break;
             case ItemType.MELON:
             case ItemType.COCO:
+                Body(go, 1, true, false);
                 Item thrown = type == ItemType.MELON ? go.AddComponent<ItemMelon>() : (Item)go.AddComponent<ItemCoco>();
                 Set(thrown, "trail", Trail());
                 Set(thrown, "explosionPrefab", explosion);
@@ -235,11 +236,10 @@ public static class SceneBuilder
                 Set(thrown, "lifeTime", 20f);
                 if (thrown is ItemCoco) { Set(thrown, "detectionRadius", 40f); Set(thrown, "delayToCheck", 0.5f); }
                 Collider<SphereCollider>(go, true).radius = 0.3f;
-                Body(go, 1, true, false);
                 break;
             case ItemType.IMAN:
-                var magnet = go.AddComponent<ItemIman>();
                 Collider<SphereCollider>(go, true, false).radius = 3f;
+                var magnet = go.AddComponent<ItemIman>();
                 Set(magnet, "destroyObject", Timer(8f));
                 Body(go, 1, true, false);
                 break;
