@@ -25,6 +25,7 @@ public class RaceScene
     public TimeController Timer;
     public RaceCountdown Countdown;
     public Animator CountdownAnimator;
+    public ShareRanking Share;
     public FPS Fps;
     public HWInfo HwInfo;
     public GCCollector Gc;
@@ -50,6 +51,7 @@ public class RaceScene
 public static class SceneBuilder
 {
     public const int NumberOfCars = 4, Laps = 2, Characters = 6, BuildIndex = 1;
+    public const string RankingUrl = "http://127.0.0.1:5080/api/web/ranking";
 
     public static RaceScene Build(RaceMode mode, int seed = 7)
     {
@@ -547,6 +549,10 @@ public static class SceneBuilder
         ui.end_race_ui = Panel("end_race_ui", false);
         ui.end_race_pos_text = Obj<Text>("end_pos", ui.end_race_ui);
         ui.end_race_time_text = Obj<Text>("end_time", ui.end_race_ui);
+        // The end screen's share buttons: ShareRanking's url points at the portal's stand-in on this machine.
+        s.Share = ui.end_race_ui.AddComponent<ShareRanking>();
+        s.Share.WebDirecction = Obj<Text>("web_direction", ui.end_race_ui);
+        Set(s.Share, "url", RankingUrl);
         ui.client_ip_text = Obj<InputField>("client_ip", s.Lobby.lobby_ui);
         ui.client_port_text = Obj<InputField>("client_port", s.Lobby.lobby_ui);
         ui.accelerometer_toggle = Obj<Toggle>("accelerometer", ui.options_ui);

@@ -226,8 +226,7 @@ public class MenuTests : IDisposable
         var s = Scene(RaceMode.TimeTrial);
         var ana = s.Profile;
         AddProfile(s, "Beto", "beto", "5678");
-        var share = new GameObject("share").AddComponent<ShareRanking>();
-        share.WebDirecction = Child<Text>(share.gameObject, "web");
+        var share = s.Share;
         Host.Run(1);
         foreach (var (index, time) in new[] { (0, "01:10:00"), (1, "01:05:00") })
         {
