@@ -9,24 +9,8 @@ using UnityEngine.Networking;
 using UnityEngine.UI;
 using Xunit;
 
-public class MenuTests : IDisposable
+public class MenuTests : SceneTests
 {
-    const string SaveName = "menu_tests";
-
-    static RaceScene Scene(RaceMode mode = RaceMode.SinglePlayer)
-    {
-        var s = SceneBuilder.Build(mode);
-        s.Save.save_file_name = SaveName;
-        s.Save.data_to_save = new SaveData();
-        return s;
-    }
-
-    public void Dispose()
-    {
-        Host.Reset();
-        File.Delete(Path.Combine(Application.persistentDataPath, Application.version, SaveName + ".cks"));
-    }
-
     static T Child<T>(GameObject parent, string name, bool active = true) where T : Component
     {
         var go = new GameObject(name);

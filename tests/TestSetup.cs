@@ -2,3 +2,23 @@ using Xunit;
 
 // The engine stand-in keeps one scene per process, so the tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Builds the race scene with the tests' own save file, deleted after each test.
+public abstract class SceneTests : System.IDisposable
+{
+    protected const string SaveName = "scene_tests";
+
+    protected static RaceScene Scene(RaceMode mode = RaceMode.SinglePlayer)
+    {
+        var s = SceneBuilder.Build(mode);
+        s.Save.save_file_name = SaveName;
+        s.Save.data_to_save = new SaveData();
+        return s;
+    }
+
+    public void Dispose()
+    {
+        UnityEngine.Host.Reset();
+        System.IO.File.Delete(System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, UnityEngine.Application.version, SaveName + ".cks"));
+    }
+}

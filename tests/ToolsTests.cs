@@ -6,24 +6,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class ToolsTests : IDisposable
+public class ToolsTests : SceneTests
 {
-    const string SaveName = "tools_tests";
-
-    static RaceScene Scene()
-    {
-        var s = SceneBuilder.Build(RaceMode.SinglePlayer);
-        s.Save.save_file_name = SaveName;
-        s.Save.data_to_save = new SaveData();
-        return s;
-    }
-
-    public void Dispose()
-    {
-        Host.Reset();
-        File.Delete(Path.Combine(Application.persistentDataPath, Application.version, SaveName + ".cks"));
-    }
-
     static GameObject Obj(string name, GameObject parent = null, bool active = true)
     {
         var go = new GameObject(name);
