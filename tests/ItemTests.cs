@@ -12,7 +12,8 @@ public class ItemTests : IDisposable
     public void Dispose()
     {
         Host.Reset();
-        File.Delete(Path.Combine(Application.persistentDataPath, Application.version, SaveName + ".cks"));
+        string file = Path.Combine(Application.persistentDataPath, Application.version, SaveName + ".cks");
+        if (File.Exists(file)) File.Delete(file);
     }
 
     static RaceScene Scene(bool started)

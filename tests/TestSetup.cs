@@ -19,6 +19,7 @@ public abstract class SceneTests : System.IDisposable
     public void Dispose()
     {
         UnityEngine.Host.Reset();
-        System.IO.File.Delete(System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, UnityEngine.Application.version, SaveName + ".cks"));
+        string file = System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, UnityEngine.Application.version, SaveName + ".cks");
+        if (System.IO.File.Exists(file)) System.IO.File.Delete(file);
     }
 }
