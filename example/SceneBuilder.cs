@@ -53,14 +53,14 @@ public static class SceneBuilder
     public const int NumberOfCars = 4, Laps = 2, Characters = 6, BuildIndex = 1;
     public const string RankingUrl = "http://127.0.0.1:5080/api/web/ranking";
 
-    public static RaceScene Build(RaceMode mode, int seed = 7)
+    public static RaceScene Build(RaceMode mode, int seed = 7, string save_file_name = "example")
     {
         Host.Reset();
         UnityEngine.Random.InitState(seed);
         Host.SetActiveScene(BuildIndex);
         var s = new RaceScene { Mode = mode };
         BuildPrefabs(s);
-        BuildManagers(s);
+        BuildManagers(s, save_file_name);
         BuildTrack(s);
         BuildRaceManager(s);
         return s;
@@ -396,19 +396,25 @@ public static class SceneBuilder
     #endregion
 
     #region managers and HUD
-    static void BuildManagers(RaceScene s)
+    static void BuildManagers(RaceScene s, string save_file_name)
     {
         var save = Obj("SaveManager", null, default, false);
         s.Save = save.AddComponent<SaveManager>();
-        s.Save.save_file_name = "example";
+        s.Save.save_file_name = save_file_name;
         save.SetActive(true);
 
         var profiles = Obj("ProfileManager", null, default, false);
         s.Profiles = profiles.AddComponent<ProfileManager>();
-        var profile = Obj<ProfileElement>("profile_1", profiles);
-        profile.profile_name = Obj<Text>("name", profile.gameObject);
+        // The garage's three profile buttons: Ana's, then two empty ones.
+        s.Profiles.profile_list = Enumerable.Range(1, 3).Select(n =>
+        {
+            var p = Obj<ProfileElement>("profile_" + n, profiles);
+            p.profile_name = Obj<Text>("name", p.gameObject);
+            p.profile_button_image = p.gameObject.AddComponent<Image>();
+            return p;
+        }).ToList();
+        var profile = s.Profiles.profile_list[0];
         profile.profile_name.text = profile.player_name = "Ana";
-        profile.profile_button_image = profile.gameObject.AddComponent<Image>();
         profile.player_user = "ana";
         profile.player_pin = "1234";
         profile.player_state = 2;
@@ -423,7 +429,6 @@ public static class SceneBuilder
         profile.cups_lock_status = new List<bool> { false };
         profile.tracks_lock_status = new List<bool> { false };
         profile.network_tracks_lock_status = new List<bool> { false };
-        s.Profiles.profile_list = new List<ProfileElement> { profile };
         s.Profiles.selected_profile = 0;
         profiles.SetActive(true);
 

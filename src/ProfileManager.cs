@@ -20,10 +20,32 @@ public class ProfileManager : MonoBehaviour
         if (instance == null)
         {
             instance = this;
+            // Whichever of the two managers wakes second brings the saved profiles in.
+            if (SaveManager.instance)
+            {
+                LoadSavedProfiles();
+            }
         }
         else if (instance != this)
         {
             Destroy(gameObject);
+        }
+    }
+
+    /// <summary>
+    /// Loads every saved profile into the element at its index, and selects the saved profile
+    /// when the file names one that exists.
+    /// </summary>
+    public void LoadSavedProfiles()
+    {
+        SaveData data = SaveManager.instance.data_to_save;
+        for (int i = 0; i < profile_list.Count; i++)
+        {
+            LoadProfile(i);
+        }
+        if (data.selected_profile >= 0 && data.selected_profile < profile_list.Count)
+        {
+            selected_profile = data.selected_profile;
         }
     }
 
@@ -33,18 +55,31 @@ public class ProfileManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Loads the selected profile's saved data into its element (a profile with nothing saved yet
-    /// keeps its scene values) and shows it in the garage: its character, and the car in the
-    /// profile view.
+    /// Loads the selected profile's saved data into its element and shows it in the garage: its
+    /// character, and the car in the profile view.
     /// </summary>
     public void GetProfileData()
     {
         ProfileElement profile = GetCurrentProfile();
+        LoadProfile(selected_profile);
+        SaveManager.instance.data_to_save.selected_profile = selected_profile;
+
+        profile_car_customization.SetCharacter(profile.selected_character);
+        profile_car_customization.ChangeCarPosition(false);
+    }
+
+    /// <summary>
+    /// Copies the saved data at index into that profile's element; a profile with nothing saved
+    /// yet keeps its scene values.
+    /// </summary>
+    void LoadProfile(int index)
+    {
         List<ProfileData> data_list = SaveManager.instance.data_to_save.profile_data_list;
 
-        if (selected_profile < data_list.Count)
+        if (index < data_list.Count)
         {
-            ProfileData data = data_list[selected_profile];
+            ProfileElement profile = profile_list[index];
+            ProfileData data = data_list[index];
             profile.player_name = data.profile_name;
             if (profile.profile_name)
             {
@@ -67,9 +102,5 @@ public class ProfileManager : MonoBehaviour
             profile.tracks_lock_status = data.tracks_lock_status;
             profile.network_tracks_lock_status = data.network_tracks_lock_status;
         }
-        SaveManager.instance.data_to_save.selected_profile = selected_profile;
-
-        profile_car_customization.SetCharacter(profile.selected_character);
-        profile_car_customization.ChangeCarPosition(false);
     }
 }

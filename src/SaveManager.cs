@@ -28,6 +28,11 @@ public class SaveManager : MonoBehaviour
         {
             data_to_save = JsonUtility.FromJson<SaveData>(File.ReadAllText(SavePath()));
         }
+        // Whichever of the two managers wakes second brings the saved profiles in.
+        if (ProfileManager.instance)
+        {
+            ProfileManager.instance.LoadSavedProfiles();
+        }
     }
 
     /// <summary>

@@ -18,8 +18,7 @@ public class ItemTests : IDisposable
 
     static RaceScene Scene(bool started)
     {
-        var s = SceneBuilder.Build(RaceMode.SinglePlayer);
-        s.Save.save_file_name = SaveName;
+        var s = SceneBuilder.Build(RaceMode.SinglePlayer, save_file_name: SaveName);
         Host.Run(1);
         if (started)
         {
@@ -427,8 +426,7 @@ public class ItemTests : IDisposable
     [InlineData(4, "1,2|3,4|5,6|7,8")]
     public void Networked_places_draw_from_their_share_of_the_eight_tables(int players, string tablesByPlace)
     {
-        var s = SceneBuilder.Build(RaceMode.MultiPlayer);
-        s.Save.save_file_name = SaveName;
+        var s = SceneBuilder.Build(RaceMode.MultiPlayer, save_file_name: SaveName);
         for (int i = 1; i < players; i++)
         {
             var guest = new GameObject("guest_" + i).AddComponent<ProfileElement>();

@@ -19,15 +19,12 @@ public class MenuTests : SceneTests
         return go.AddComponent<T>();
     }
 
-    static ProfileElement AddProfile(RaceScene s, string name, string user, string pin)
+    static ProfileElement SecondProfile(RaceScene s, string name, string user, string pin)
     {
-        var p = Child<ProfileElement>(s.Profiles.gameObject, "profile_" + user);
-        p.profile_name = Child<Text>(p.gameObject, "name");
+        var p = s.Profiles.profile_list[1];
         p.profile_name.text = p.player_name = name;
-        p.profile_button_image = p.gameObject.AddComponent<Image>();
         p.player_user = user;
         p.player_pin = pin;
-        s.Profiles.profile_list.Add(p);
         return p;
     }
 
@@ -77,7 +74,7 @@ public class MenuTests : SceneTests
     {
         var s = Scene();
         var ana = s.Profile;
-        var beto = AddProfile(s, "Nuevo", "nuevo", "0000");
+        var beto = SecondProfile(s, "Nuevo", "nuevo", "0000");
 
         var g = new GameObject("garage").AddComponent<ProfileCarCustomization>();
         g.profile_kart = new GameObject("profile_kart");
@@ -209,7 +206,7 @@ public class MenuTests : SceneTests
     {
         var s = Scene(RaceMode.TimeTrial);
         var ana = s.Profile;
-        AddProfile(s, "Beto", "beto", "5678");
+        SecondProfile(s, "Beto", "beto", "5678");
         var share = s.Share;
         Host.Run(1);
         foreach (var (index, time) in new[] { (0, "01:10:00"), (1, "01:05:00") })

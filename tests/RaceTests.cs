@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityStandardAssets.Vehicles.Car;
 using Xunit;
 
-public class RaceTests
+public class RaceTests : SceneTests
 {
     static CarControllerBA Started(GameObject car)
     {
@@ -45,7 +45,7 @@ public class RaceTests
     [Fact]
     public void Single_race_runs_from_countdown_to_end_panel()
     {
-        var s = SceneBuilder.Build(RaceMode.SinglePlayer);
+        var s = Scene(RaceMode.SinglePlayer);
         var laps = new List<string>();
         var positions = new List<string>();
         var routes = s.AICars.ToDictionary(c => c, c => new List<NodeWayPoint>());
@@ -88,7 +88,7 @@ public class RaceTests
     [Fact]
     public void Time_trial_stores_its_record_in_profile_and_save_file()
     {
-        var s = SceneBuilder.Build(RaceMode.TimeTrial);
+        var s = Scene(RaceMode.TimeTrial);
         string file = Path.Combine(Application.persistentDataPath, Application.version, s.Save.save_file_name + ".cks");
         var before = DateTime.UtcNow.AddSeconds(-1);
         Assert.True(Program.Drive(null, new Person(s), () => s.UI.end_race_ui.activeSelf, 300), "no end panel within 300 s");
@@ -108,7 +108,7 @@ public class RaceTests
     [Fact]
     public void Hosted_network_race_ends_with_HUD_set_by_SyncVar_hooks()
     {
-        var s = SceneBuilder.Build(RaceMode.MultiPlayer);
+        var s = Scene(RaceMode.MultiPlayer);
         s.Lobby.HostRace();
         var laps = new List<string>();
         var positions = new List<string>();
@@ -135,7 +135,7 @@ public class RaceTests
     [Fact]
     public void Keyboard_drives_steers_brakes_and_resets_when_slow()
     {
-        var s = SceneBuilder.Build(RaceMode.TimeTrial);
+        var s = Scene(RaceMode.TimeTrial);
         var car = s.Player;
         var c = Started(car);
         Vector3 p0 = car.transform.position, f0 = car.transform.forward;
@@ -165,7 +165,7 @@ public class RaceTests
     [Fact]
     public void Touch_controls_accelerate_turn_and_brake_to_reverse()
     {
-        var s = SceneBuilder.Build(RaceMode.TimeTrial);
+        var s = Scene(RaceMode.TimeTrial);
         Application.platform = RuntimePlatform.Android;
         s.UI.accelerometer_toggle.isOn = false;
         var car = s.Player;
@@ -195,7 +195,7 @@ public class RaceTests
     [InlineData(90f, 180f)]
     public void Wrong_way_or_flipped_kart_is_put_back_on_its_segment(float yaw, float roll)
     {
-        var s = SceneBuilder.Build(RaceMode.TimeTrial);
+        var s = Scene(RaceMode.TimeTrial);
         var car = s.Player;
         Started(car);
         var placed = new Vector3(20, 1.5f, -47);
@@ -212,7 +212,7 @@ public class RaceTests
     [Fact]
     public void AI_kart_steers_around_an_obstacle_and_follows_the_route()
     {
-        var s = SceneBuilder.Build(RaceMode.SinglePlayer);
+        var s = Scene(RaceMode.SinglePlayer);
         var ai = s.AICars.First();
         foreach (var other in s.Cars.Where(c => c != ai)) other.SetActive(false);
         var rock = new GameObject("rock");
@@ -237,7 +237,7 @@ public class RaceTests
     [Fact]
     public void Standard_assets_AI_drives_its_car_to_the_target()
     {
-        var s = SceneBuilder.Build(RaceMode.SinglePlayer);
+        var s = Scene(RaceMode.SinglePlayer);
         var car = s.AICars.First();
         foreach (var other in s.Cars.Where(c => c != car)) other.SetActive(false);
         car.GetComponent<CarAIController>().enabled = false;
@@ -259,7 +259,7 @@ public class RaceTests
     [Fact]
     public void Off_road_slows_the_kart_and_a_boost_lifts_the_caps_until_it_ends()
     {
-        var s = SceneBuilder.Build(RaceMode.TimeTrial);
+        var s = Scene(RaceMode.TimeTrial);
         var car = s.Player;
         var c = Started(car);
         Vector3 from = Node(s, "WP03_B1").transform.position, to = Node(s, "WP03_B2").transform.position;
@@ -291,7 +291,7 @@ public class RaceTests
     [Fact]
     public void Skids_engine_pitch_driver_animation_and_camera_follow_the_drive()
     {
-        var s = SceneBuilder.Build(RaceMode.TimeTrial);
+        var s = Scene(RaceMode.TimeTrial);
         var car = s.Player;
         var c = Started(car);
         var audio = car.GetComponents<AudioSource>();
@@ -327,7 +327,7 @@ public class RaceTests
     [Fact]
     public void Positions_rank_by_laps_left_then_waypoint_then_distance()
     {
-        var s = SceneBuilder.Build(RaceMode.SinglePlayer);
+        var s = Scene(RaceMode.SinglePlayer);
         Host.Run(2);
         void Place(GameObject car, string from, string to, float along, int lapsLeft)
         {
@@ -356,7 +356,7 @@ public class RaceTests
     [Fact]
     public void Waypoint_graph_orders_the_route_and_measures_longest_paths_to_the_goal()
     {
-        var s = SceneBuilder.Build(RaceMode.SinglePlayer);
+        var s = Scene(RaceMode.SinglePlayer);
         var g = s.Race.graphWayPoint;
         var loop = Enumerable.Range(1, 12).Select(i => Node(s, $"WP{i:00}")).ToList();
         Assert.Same(s.InitialNode, g.GetStartWayPoint());
@@ -381,7 +381,7 @@ public class RaceTests
     [InlineData(TypeDifficulty.Hard, 1.0)]
     public void Branch_choice_follows_the_weights_of_the_difficulty(TypeDifficulty difficulty, double outerShare)
     {
-        var s = SceneBuilder.Build(RaceMode.SinglePlayer);
+        var s = Scene(RaceMode.SinglePlayer);
         Node(s, "WP03_A1").weighingDifficulty = new NodeWayPoint.Weighing { weighEasy = 1, weighNormal = 0, weighHard = 4 };
         Node(s, "WP03_B1").weighingDifficulty = new NodeWayPoint.Weighing { weighEasy = 3, weighNormal = 5, weighHard = 0 };
         s.Race.typeDifficultyGame = difficulty;
@@ -393,7 +393,7 @@ public class RaceTests
     [Fact]
     public void Race_clock_reads_minutes_seconds_hundredths_and_holds_while_paused()
     {
-        var s = SceneBuilder.Build(RaceMode.TimeTrial);
+        var s = Scene(RaceMode.TimeTrial);
         Started(s.Player);
         Host.Run(75);
         Assert.Equal("00:01:50", s.UI.race_time_text.text);

@@ -8,13 +8,7 @@ public abstract class SceneTests : System.IDisposable
 {
     protected const string SaveName = "scene_tests";
 
-    protected static RaceScene Scene(RaceMode mode = RaceMode.SinglePlayer)
-    {
-        var s = SceneBuilder.Build(mode);
-        s.Save.save_file_name = SaveName;
-        s.Save.data_to_save = new SaveData();
-        return s;
-    }
+    protected static RaceScene Scene(RaceMode mode = RaceMode.SinglePlayer) => SceneBuilder.Build(mode, save_file_name: SaveName);
 
     public void Dispose()
     {

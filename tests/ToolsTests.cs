@@ -43,9 +43,9 @@ public class ToolsTests : SceneTests
         Assert.Equal(100, save.data_to_save.timeCounter);
     }
 
-    // Job 16: what SaveManager.Save writes, a new SaveManager's Awake reads back.
+    // Job 16: what SaveManager.Save writes, the next scene loads into every profile before its first save.
     [Fact]
-    public void Save_file_round_trips_through_a_new_SaveManager()
+    public void Save_file_round_trips_through_a_new_scene()
     {
         var s = Scene();
         var profile = s.Profile;
@@ -53,22 +53,25 @@ public class ToolsTests : SceneTests
         profile.selected_character = 5;
         profile.engines_lock_status[2] = true;
         profile.tt_record_time.Add(new TTRecord().CreateRecord("00:40:00", "00:41:00", "", "01:21:00", "track_1_token"));
+        var carla = s.Profiles.profile_list[1];
+        (carla.player_name, carla.points, carla.gas) = ("Carla", 340, 5);
+        s.Profiles.selected_profile = 1;
         s.Save.data_to_save.music_volume = 0.25f;
         s.Save.data_to_save.graphics_quality = KKGraphicsQuality.HIGH;
         s.Save.Save();
 
-        Host.Reset();
-        var go = Obj("SaveManager", null, false);
-        var loaded = go.AddComponent<SaveManager>();
-        loaded.save_file_name = SaveName;
-        go.SetActive(true);
-
-        var data = loaded.data_to_save;
-        var p = Assert.Single(data.profile_data_list);
-        Assert.Equal(("Ana", "ana", "1234", 5, "0_3", 321, 10), (p.profile_name, p.profile_user, p.profile_pin, p.selected_character, p.car_skin, p.points, p.gas));
+        s = Scene();
+        var p = s.Profiles.profile_list[0];
+        Assert.Same(s.Profiles.profile_list[1], s.Profiles.GetCurrentProfile());
+        Assert.Equal(("Carla", 340), (s.Profile.player_name, s.Profile.points));
+        Assert.Equal(("Ana", "ana", "1234", 5, "0_3", 321, 10), (p.player_name, p.player_user, p.player_pin, p.selected_character, p.car_skin, p.points, p.gas));
         Assert.Equal(new[] { false, false, true }, p.engines_lock_status);
         Assert.Equal(("00:40:00", "01:21:00", "track_1_token"), (p.tt_record_time[0].lap_01_record_time, p.tt_record_time[0].total_record_time, p.tt_record_time[0].trackBridetiaToken));
-        Assert.Equal((0, 0.25f, KKGraphicsQuality.HIGH), (data.selected_profile, data.music_volume, data.graphics_quality));
+        Assert.Equal((0.25f, KKGraphicsQuality.HIGH), (s.Save.data_to_save.music_volume, s.Save.data_to_save.graphics_quality));
+
+        Host.Run(1); // the single race's start takes one gas from the selected profile and saves
+        var data = JsonUtility.FromJson<SaveData>(File.ReadAllText(Path.Combine(Application.persistentDataPath, Application.version, SaveName + ".cks")));
+        Assert.Equal((321, 340, 4, 1), (data.profile_data_list[0].points, data.profile_data_list[1].points, data.profile_data_list[1].gas, data.selected_profile));
     }
 
     // Job 17: the credits roll up and InitializeCredits restarts them from the top at the same pace.
