@@ -67,6 +67,11 @@ public class LobbyManagerController : MonoBehaviour
         UIManager.instance.SelectedMode = RaceMode.MultiPlayer;
         StartBroadcast(false);
         CancelInvoke("DissableNetworkLoadingUI");
+        if (!NetworkServer.active)
+        {
+            NetworkServer.Listen(server_port);
+            ClientScene.ConnectLocalServer();
+        }
 
         if (!lobby_players.Contains(ProfileManager.instance.GetCurrentProfile()))
         {
@@ -119,21 +124,19 @@ public class LobbyManagerController : MonoBehaviour
     {
         GameObject player = Instantiate(network_car_prefab, start_pos.position, start_pos.rotation);
         NetworkPlayerController network_player = player.GetComponent<NetworkPlayerController>();
-        foreach (NetworkBehaviour network_behaviour in network_player.GetComponents<NetworkBehaviour>())
-        {
-            network_behaviour.isServer = true;
-            network_behaviour.isLocalPlayer = is_local;
-            network_behaviour.hasAuthority = is_local;
-        }
         // "skinList_skinPos_wheels_engine_character", as ApplyCarCustomization splits it.
         network_player.car_configuration = profile.car_skin + "_" + profile.car_wheels + "_" + profile.car_engine + "_" + profile.selected_character;
         network_player.nick = profile.player_name;
         if (is_local)
         {
             local_player = network_player;
+            // The host's own connection: its car is the local player, with authority.
+            NetworkServer.AddPlayerForConnection(NetworkServer.localConnections[0], player, 0);
         }
-
-        NetworkServer.Spawn(player);
+        else
+        {
+            NetworkServer.Spawn(player);
+        }
         RaceManager.Instance.race_car_list.Add(player);
         players_loaded.Add(player);
     }

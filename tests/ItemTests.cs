@@ -438,6 +438,10 @@ public class ItemTests : IDisposable
         s.Lobby.HostRace();
         Host.Run(20);
         Assert.Equal(players, s.Race.raceCarPosition.Length);
+        // The lobby's spawn calls: every car runs on the server; only the host's own is its local player, with authority.
+        var net = s.Cars.Select(c => c.GetComponent<NetworkPlayerController>()).ToList();
+        Assert.True(net.All(n => n.isServer));
+        Assert.Equal(new[] { s.Lobby.local_player }, net.Where(n => n.isLocalPlayer && n.hasAuthority));
         SetPositionTables(s.Store, Enumerable.Range(0, 8).Select(t => Table(((ItemType)t, 10))).ToArray());
 
         var expected = tablesByPlace.Split('|');

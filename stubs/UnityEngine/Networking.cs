@@ -39,9 +39,9 @@ namespace UnityEngine.Networking
     public class NetworkBehaviour : MonoBehaviour
     {
         [NonSerialized] Dictionary<FieldInfo, object> seen;
-        public bool isServer { get; set; }
-        public bool isLocalPlayer { get; set; }
-        public bool hasAuthority { get; set; }
+        public bool isServer { get; internal set; }
+        public bool isLocalPlayer { get; internal set; }
+        public bool hasAuthority { get; internal set; }
         public virtual int GetNetworkChannel() => 0;
         public virtual float GetNetworkSendInterval() => 0.1f;
 
@@ -92,23 +92,54 @@ namespace UnityEngine.Networking
         }
     }
 
+    // A connection to the server; the host's own one is in NetworkServer.localConnections.
+    public class NetworkConnection { internal GameObject player; }
+    public class NetworkClient { }
+
+    // Host mode only: Listen opens no socket, and the only clients are the host's own.
     public static class NetworkServer
     {
         static uint next;
         static readonly Dictionary<NetworkInstanceId, GameObject> spawned = new Dictionary<NetworkInstanceId, GameObject>();
+        public static bool active { get; private set; }
+        public static List<NetworkConnection> localConnections { get; } = new List<NetworkConnection>();
+        public static bool Listen(int serverPort) => active = true;
+
+        // Every spawned object runs on the server.
         public static void Spawn(GameObject obj)
         {
             var ni = obj.GetComponent<NetworkIdentity>() ?? obj.AddComponent<NetworkIdentity>();
             if (ni.id.Value == 0) ni.id = new NetworkInstanceId(++next);
             spawned[ni.id] = obj;
+            foreach (var nb in obj.GetComponents<NetworkBehaviour>()) nb.isServer = true;
         }
+
+        // Spawns the connection's player; on one of the host's own connections it is the local
+        // player and has authority. A connection whose player still lives takes no other.
+        public static bool AddPlayerForConnection(NetworkConnection conn, GameObject player, short playerControllerId)
+        {
+            if (conn.player) return false;
+            conn.player = player;
+            Spawn(player);
+            bool local = localConnections.Contains(conn);
+            foreach (var nb in player.GetComponents<NetworkBehaviour>()) nb.isLocalPlayer = nb.hasAuthority = local;
+            return true;
+        }
+
         internal static GameObject Find(NetworkInstanceId id) => spawned.TryGetValue(id, out var go) && go ? go : null;
-        internal static void Reset() { next = 0; spawned.Clear(); }
+        internal static void Reset() { next = 0; spawned.Clear(); active = false; localConnections.Clear(); }
     }
 
     public static class ClientScene
     {
         public static GameObject FindLocalObject(NetworkInstanceId netId) => NetworkServer.Find(netId);
+
+        // The host's own client: a local connection on the server.
+        public static NetworkClient ConnectLocalServer()
+        {
+            NetworkServer.localConnections.Add(new NetworkConnection());
+            return new NetworkClient();
+        }
     }
 
     public class DownloadHandler
