@@ -147,6 +147,18 @@ public class MenuTests : SceneTests
         return qr;
     }
 
+    // The shown QR code, read back and decrypted.
+    static string QRText(QRSMS qr)
+    {
+        var tex = (Texture2D)qr.imgQR.texture;
+        var px = tex.GetPixels32();
+        var bytes = new byte[px.Length * 4];
+        for (int i = 0; i < px.Length; i++) (bytes[4 * i], bytes[4 * i + 1], bytes[4 * i + 2], bytes[4 * i + 3]) = (px[i].r, px[i].g, px[i].b, px[i].a);
+        var read = new ZXing.BarcodeReaderGeneric().Decode(new ZXing.RGBLuminanceSource(bytes, tex.width, tex.height, ZXing.RGBLuminanceSource.BitmapFormat.RGBA32));
+        Assert.NotNull(read);
+        return MD5.Desencriptar(read.Text);
+    }
+
     // Job 14: off Android the purchase shows a QR of the encrypted request; a wrong code is refused, the game's own code pays.
     [Theory]
     [InlineData(false, "8022|GPRE", 100)]
@@ -159,14 +171,8 @@ public class MenuTests : SceneTests
         Assert.True(qr.qr_code_ui.activeSelf);
         Assert.False(qr.points_shop_ui.activeSelf);
 
-        var tex = (Texture2D)qr.imgQR.texture;
-        var px = tex.GetPixels32();
-        var bytes = new byte[px.Length * 4];
-        for (int i = 0; i < px.Length; i++) (bytes[4 * i], bytes[4 * i + 1], bytes[4 * i + 2], bytes[4 * i + 3]) = (px[i].r, px[i].g, px[i].b, px[i].a);
-        var read = new ZXing.BarcodeReaderGeneric().Decode(new ZXing.RGBLuminanceSource(bytes, tex.width, tex.height, ZXing.RGBLuminanceSource.BitmapFormat.RGBA32));
-        Assert.NotNull(read);
         string code = SceneBuilder.Get<int>(qr, "points_code").ToString();
-        string plain = MD5.Desencriptar(read.Text);
+        string plain = QRText(qr);
         Assert.StartsWith(code + "|", plain);
         Assert.EndsWith("|" + request + " KAR ana/1/1/1", plain);
 
@@ -185,18 +191,26 @@ public class MenuTests : SceneTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 14: on Android the SMS goes to the device, whose billing is unpaid: no points, no QR.
+    // Job 14: on Android the SMS goes to a phone with no service: the failed send adds no points and falls back to the QR, whose code pays.
     [Fact]
-    public void Buying_points_on_an_unpaid_Android_device_adds_none()
+    public void Buying_points_on_an_Android_phone_without_service_falls_back_to_the_QR()
     {
         var s = Scene();
         Application.platform = RuntimePlatform.Android;
         var qr = Shop(out var shop);
         shop.BuyPoints(false);
-        Host.Run(50);
         Assert.Equal("Compra en proceso", s.UI.info_ui_tile.text);
-        Assert.Equal(0, s.Profile.points);
+        Assert.True(s.UI.info_ui.activeSelf);
         Assert.False(qr.qr_code_ui.activeSelf);
+        Host.Run(2);
+        Assert.False(s.UI.info_ui.activeSelf);
+        Assert.True(qr.qr_code_ui.activeSelf);
+        Assert.Equal(0, s.Profile.points);
+
+        qr.inputCode.text = QRText(qr).Split('|')[0];
+        qr.ValidateCode();
+        Assert.Equal("Compra Realizada", s.UI.info_ui_tile.text);
+        Assert.Equal(100, s.Profile.points);
         Assert.Empty(Host.Exceptions);
     }
 

@@ -1,6 +1,6 @@
 // Stand-in of the Unity engine (Application, SystemInfo, Android bridge, JsonUtility, WWWForm),
 // written for running the game's scripts here. SystemInfo reads this machine; Android objects
-// answer as a device whose SMS billing is unpaid.
+// answer as a device whose SMS billing is unpaid: a phone with no mobile service.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -135,10 +135,37 @@ namespace UnityEngine
 
     public class AndroidJavaObject : IDisposable
     {
+        const string SmsController = "cu.uci.vertex.smscomponent.SmsController";
+        const int ResultErrorNoService = 4;
         internal readonly string className;
+        // SmsController's listeners: the registering call's name -> (object name, method name).
+        readonly Dictionary<string, (string obj, string method)> listeners = new Dictionary<string, (string, string)>();
         public AndroidJavaObject(string className, params object[] args) { this.className = className; }
-        public void Call(string methodName, params object[] args) { }
-        public ReturnType Call<ReturnType>(string methodName, params object[] args) => default;
+
+        public void Call(string methodName, params object[] args)
+        {
+            if (className == SmsController && methodName.StartsWith("register"))
+                listeners[methodName] = ((string)args[0], (string)args[1]);
+        }
+
+        // SmsController takes every send; on a later frame, with no service, the sent listener
+        // hears RESULT_ERROR_NO_SERVICE, and a failed send gets no delivered report.
+        public ReturnType Call<ReturnType>(string methodName, params object[] args)
+        {
+            if (className != SmsController || methodName != "sendSMS") return default;
+            if (listeners.TryGetValue("registerSentNotificationListener", out var sent))
+                Engine.Defer(() => UnitySendMessage(sent.obj, sent.method, ResultErrorNoService.ToString()));
+            return (ReturnType)(object)true;
+        }
+
+        // As the Unity player's UnitySendMessage: the live object of that name, each of its scripts.
+        static void UnitySendMessage(string objectName, string methodName, string message)
+        {
+            var go = Engine.Objects.FirstOrDefault(o => o.Live && o.name == objectName);
+            if (go != null)
+                foreach (var c in go.components.ToArray())
+                    if (c is MonoBehaviour) Engine.Send(c, methodName, message);
+        }
         public FieldType GetStatic<FieldType>(string fieldName)
         {
             if (typeof(AndroidJavaObject).IsAssignableFrom(typeof(FieldType)))
