@@ -254,6 +254,19 @@ public class MenuTests : SceneTests
             var lines = Shared(0, true).Split('\n');
             Assert.StartsWith("  1 01:05:00 - beto", lines[0]);
             Assert.StartsWith("<color=white>  2 01:10:00 - ana", lines[1]);
+
+            // Five players on the track: the fifth sees the top three, the row above its own and its own; the leader, the top three.
+            string[] Rows(string table) => table.TrimEnd('\n').Split('\n').Select(l => l.Replace("</color>", "|").TrimEnd()).ToArray();
+            var slot = s.Profiles.profile_list[2];
+            string last = null;
+            foreach (var (user, time) in new[] { ("carla", "01:20:00"), ("dani", "01:30:00"), ("eva", "01:40:00") })
+            {
+                (slot.player_user, slot.player_pin) = (user, "1111");
+                slot.tt_record_time = new List<TTRecord> { new TTRecord().CreateRecord("", "", "", time, "track_1_token") };
+                last = Shared(2, true);
+            }
+            Assert.Equal(new[] { "  1 01:05:00 - beto", "  2 01:10:00 - ana", "  3 01:20:00 - carla", "  4 01:30:00 - dani", "<color=white>  5 01:40:00 - eva         |" }, Rows(last));
+            Assert.Equal(new[] { "<color=white>  1 01:05:00 - beto        |", "  2 01:10:00 - ana", "  3 01:20:00 - carla" }, Rows(Shared(1, true)));
         }
         finally { await app.StopAsync(); }
 

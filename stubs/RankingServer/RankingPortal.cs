@@ -20,10 +20,9 @@ namespace RankingServer
 {
     public class RankingPortal
     {
-        public const string Prefix = "GPRE KAR R ";
+        private const string Prefix = "GPRE KAR R ";
         // The same placeholder key string as ShareRanking: it is the protocol's encoding.
-        public const string Key = "REPLACE_WITH_RANKING_KEY";
-        public const int TopCount = 10;
+        private const string Key = "REPLACE_WITH_RANKING_KEY";
 
         private class Entry { public string User; public string Time; public double Seconds; public long Order; }
         private readonly Dictionary<string, List<Entry>> tracks = new Dictionary<string, List<Entry>>();
@@ -31,7 +30,7 @@ namespace RankingServer
         private static readonly JsonSerializerOptions Json = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
         // Takes the whole SMS text ("GPRE KAR R " + cipher) and returns the portal's JSON answer.
-        public string Handle(string sms)
+        private string Handle(string sms)
         {
             int at = sms == null ? -1 : sms.IndexOf(Prefix, StringComparison.Ordinal);
             if (at < 0) return Error("Mensaje no reconocido.");
@@ -64,13 +63,21 @@ namespace RankingServer
                 else if (seconds.Value < mine.Seconds) { mine.Time = time; mine.Seconds = seconds.Value; mine.Order = order++; }
                 list.Sort((a, b) => a.Seconds != b.Seconds ? a.Seconds.CompareTo(b.Seconds) : a.Order.CompareTo(b.Order));
                 int pos = list.IndexOf(mine) + 1;
-                var top = list.Take(TopCount).Select(e => new Dictionary<string, string> { ["username"] = e.User, ["best_time"] = e.Time });
+                // The top three, as ShareRanking numbers them; a player below them also gets the row
+                // just above its own (when that is not among the three), then its own.
+                var rows = list.Take(3).ToList();
+                if (pos > 3)
+                {
+                    if (pos > 4) rows.Add(list[pos - 2]);
+                    rows.Add(mine);
+                }
+                var top = rows.Select(e => new Dictionary<string, string> { ["username"] = e.User, ["best_time"] = e.Time });
                 return JsonSerializer.Serialize(new Dictionary<string, object> { ["status"] = "200", ["currentPos"] = pos, ["firstRanking"] = top.ToList() }, Json);
             }
         }
 
         // "mm:ss:hh" as the game's TimeController shows it, also "m:ss.f", "m:ss" or plain seconds.
-        public static double? ParseSeconds(string time)
+        private static double? ParseSeconds(string time)
         {
             var m = Regex.Match(time ?? "", @"^\s*(?:(\d+):)?(\d+)(?:[:.](\d+))?\s*$");
             if (!m.Success) return null;
@@ -85,7 +92,7 @@ namespace RankingServer
 
         // Reads the form field "sms" or a JSON body {"sms": ...}; always HTTP 200, as the portal does,
         // since the game reads any HTTP error as a failed connection.
-        public async Task<string> HandleRequest(HttpRequest request)
+        private async Task<string> HandleRequest(HttpRequest request)
         {
             string sms = null;
             if (request.HasFormContentType) sms = (await request.ReadFormAsync())["sms"];
@@ -105,7 +112,7 @@ namespace RankingServer
 
         // Builds the web app; the method is matched without regard to case, so the game's WebClient
         // call with "post" reaches it.
-        public static WebApplication Build(string[] args, RankingPortal portal = null)
+        internal static WebApplication Build(string[] args, RankingPortal portal = null)
         {
             portal ??= new RankingPortal();
             var builder = WebApplication.CreateBuilder(args);
