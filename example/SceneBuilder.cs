@@ -186,6 +186,7 @@ public static class SceneBuilder
         var row = Prefab("server_row");
         var rowScript = row.AddComponent<ServersFoundedBehaviour>();
         rowScript.background_image = row.AddComponent<Image>();
+        rowScript.background_image.enabled = false;
         rowScript.server_name = Obj<Text>("server_name", row);
         rowScript.server_ip = Obj<Text>("server_ip", row);
         rowScript.server_port = Obj<Text>("server_port", row);
@@ -656,12 +657,15 @@ public static class SceneBuilder
     {
         var go = Obj("Box", null, position, false);
         go.layer = LayerMask.NameToLayer("BoxItem");
-        Collider<BoxCollider>(go, true).size = new Vector3(1.2f, 1.2f, 1.2f);
-        Renderer(go, "item_box");
+        var collider = Collider<BoxCollider>(go, true);
+        collider.size = new Vector3(1.2f, 1.2f, 1.2f);
+        var renderer = Renderer(go, "item_box");
         var animator = go.AddComponent<Animator>();
         var box = go.AddComponent<ItemBox>();
         box.animator = animator;
-        animator.OnTrigger("Hide", () => box.InvokeShowBox());
+        // The hide clip switches the box off and its event calls InvokeShowBox; the show clip switches it on.
+        animator.OnTrigger("Hide", () => { collider.enabled = renderer.enabled = false; box.InvokeShowBox(); });
+        animator.OnTrigger("Show", () => collider.enabled = renderer.enabled = true);
         go.SetActive(true);
         return box;
     }

@@ -30,9 +30,6 @@ public class AudioManager : MonoBehaviour
 
     [Header("Transitions")]
     public float fade_time = 1.0f;              //Segundos de BackgroundFadeIn y CarRace
-    public float item_loop_time = 1.0f;         //Segundos tras los que un sonido de item en bucle vuelve a empezar
-
-    Dictionary<AudioSource, Coroutine> item_loops = new Dictionary<AudioSource, Coroutine>();
     Dictionary<int, float> mixer_volumes = new Dictionary<int, float>();
     Dictionary<int, Coroutine> mixer_fades = new Dictionary<int, Coroutine>();
 
@@ -50,33 +47,13 @@ public class AudioManager : MonoBehaviour
 
     public void PlayItemSound(AudioSource source, int clip, bool loop)
     {
-        StopItemSound(source);
         source.clip = items_clips[clip];
+        source.loop = loop;
         source.Play();
-        if (loop)
-        {
-            item_loops[source] = StartCoroutine(LoopItemSound(source));
-        }
-    }
-
-    IEnumerator LoopItemSound(AudioSource source)
-    {
-        yield return new WaitForSeconds(item_loop_time);
-        while (source)
-        {
-            source.Play();
-            yield return new WaitForSeconds(item_loop_time);
-        }
     }
 
     public void StopItemSound(AudioSource source)
     {
-        Coroutine loop;
-        if (item_loops.TryGetValue(source, out loop))
-        {
-            StopCoroutine(loop);
-            item_loops.Remove(source);
-        }
         if (source)
         {
             source.Stop();

@@ -50,7 +50,7 @@ public class ShakeElement : MonoBehaviour
         {
             aux_noise_axis_value *= -1;
         }
-        new_pos.x = aux_noise_axis_value;
+        new_pos.x += aux_noise_axis_value;
 
         aux_noise_axis_value = velocity_percentage * noise_ammount.y * Mathf.PerlinNoise(Time.time, 0);
         noise_dir = Random.Range(1, 101);

@@ -96,6 +96,9 @@ public class ItemTests : IDisposable
         Assert.True(Host.RunUntil(() => s.UI.items_ui.activeSelf, 2f));
         Assert.Equal(1, Rank(player));
         Assert.Equal(ItemType.NULL, playerItems.availableItem);
+        Host.Run(1);
+        var taken = s.Boxes.OrderBy(b => Vector3.Distance(b.transform.position, player.transform.position)).First();
+        Assert.False(taken.GetComponent<Collider>().enabled || taken.GetComponent<Renderer>().enabled, "a taken box stays on");
 
         Assert.True(Host.RunUntil(() => aiItems.selectedItem != ItemType.NULL, 1f));
         float picked = Time.time;
@@ -114,6 +117,7 @@ public class ItemTests : IDisposable
         Assert.Equal(ItemType.NULL, aiItems.selectedItem);
         Assert.Equal(ItemType.CAMPO_DE_FUERZA, aiItems.curretItemEnum);
         Assert.IsType<ItemCampoDeFuerza>(aiItems.currentItem);
+        Assert.True(Host.RunUntil(() => taken.GetComponent<Collider>().enabled && taken.GetComponent<Renderer>().enabled, 3f), "the box did not come back");
         Assert.Empty(Host.Exceptions);
     }
 
@@ -270,6 +274,7 @@ public class ItemTests : IDisposable
         var magnet = items.currentItem;
         Assert.IsType<ItemIman>(magnet);
         Assert.False(s.UI.items_ui.activeSelf);
+        Assert.True(items.audioSource.loop && items.audioSource.isPlaying, "the magnet's sound does not loop");
 
         Assert.True(Host.RunUntil(() => items.HasAvailableItem(), 1.5f));
         Assert.Equal(ItemType.VELOCIMETRO_MULTIPLE, items.availableItem);
@@ -278,6 +283,7 @@ public class ItemTests : IDisposable
         Assert.Equal("VELOCIMETRO_MULTIPLE", s.UI.items_image.sprite.name);
         Host.Run(1);
         Assert.True(magnet == null);
+        Assert.False(items.audioSource.isPlaying);
         Assert.Empty(Host.Exceptions);
     }
 

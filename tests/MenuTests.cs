@@ -45,6 +45,7 @@ public class MenuTests : SceneTests
         Assert.Equal(new[] { "7777", "7778" }, rows.Select(r => r.server_port.text));
         Assert.Equal("127.0.0.1", s.UI.client_ip_text.text);
         Assert.Equal("7777", s.UI.client_port_text.text);
+        Assert.Equal(new[] { true, false }, rows.Select(r => r.background_image.enabled));
 
         rows[1].OnClickServer();
         Assert.Equal("7778", s.UI.client_port_text.text);

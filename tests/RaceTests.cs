@@ -137,11 +137,19 @@ public class RaceTests : SceneTests
     {
         var s = Scene(RaceMode.TimeTrial);
         var car = s.Player;
+        var shake = car.GetComponent<CarControllerBA>().shake_element;
+        shake.transform.localPosition = new Vector3(0.8f, 0, 0);
         var c = Started(car);
         Vector3 p0 = car.transform.position, f0 = car.transform.forward;
         Input.SetAxis("Vertical", 1);
         Host.Run(50);
         Assert.True(c.speed > 20 && Vector3.Dot(car.transform.position - p0, f0) > 3, "throttle did not drive the kart");
+        c.enabled = false; // on the road the kart switches the shake off each frame
+        shake.shake = true;
+        Host.Run(5);
+        Assert.InRange(shake.transform.localPosition.x, 0.75f, 0.85f); // the camera shakes around its start point
+        Assert.NotEqual(0.8f, shake.transform.localPosition.x);
+        (shake.shake, c.enabled) = (false, true);
         float yaw = Yaw(car);
         Input.SetAxis("Horizontal", 1);
         Host.Run(25);

@@ -36,6 +36,7 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
+        public bool enabled { get; set; } = true;
         Material[] mats = new Material[0];
         [NonSerialized] bool instanced;
         // As in Unity, reading material(s) gives this renderer its own copies of the shared ones.
