@@ -15,30 +15,19 @@ namespace ProBuilder2.Common
 
     public class pb_Face
     {
-        public int[] indices;          // two triangles
         public int[] distinctIndices;  // the quad's four vertices
-        public Material material;
         public Color color = Color.white;  // the last colour SetFaceColor gave this face
 
-        public pb_Face(int[] indices, int[] distinctIndices) { this.indices = indices; this.distinctIndices = distinctIndices; }
+        public pb_Face(int[] distinctIndices) { this.distinctIndices = distinctIndices; }
     }
 
     public class pb_Object : MonoBehaviour
     {
         public pb_Face[] faces = new pb_Face[0];
         public Vector3[] vertices = new Vector3[0];
-        public Color[] colors = new Color[0];  // per vertex, as SetFaceColor sets them
 
-        public void SetFaceMaterial(pb_Face[] quad, Material mat)
-        {
-            foreach (var f in quad) f.material = mat;
-        }
-
-        public void SetFaceColor(pb_Face face, Color c)
-        {
-            face.color = c;
-            foreach (int i in face.distinctIndices) colors[i] = c;
-        }
+        public void SetFaceMaterial(pb_Face[] quad, Material mat) { }
+        public void SetFaceColor(pb_Face face, Color c) => face.color = c;
 
         public void ToMesh() { }
         public void Refresh() { }
@@ -65,15 +54,13 @@ namespace ProBuilder2.Common
                     v[i + 1] = new Vector3(y0, 0f, x1);
                     v[i + 2] = new Vector3(y1, 0f, x0);
                     v[i + 3] = new Vector3(y1, 0f, x1);
-                    f[i / 4] = new pb_Face(new[] { i, i + 1, i + 2, i + 1, i + 3, i + 2 }, new[] { i, i + 1, i + 2, i + 3 });
+                    f[i / 4] = new pb_Face(new[] { i, i + 1, i + 2, i + 3 });
                 }
             var go = new GameObject();
             go.name = "Plane";
             var pb = go.AddComponent<pb_Object>();
             pb.vertices = v;
             pb.faces = f;
-            pb.colors = new Color[v.Length];
-            for (int k = 0; k < v.Length; k++) pb.colors[k] = Color.white;
             return pb;
         }
     }

@@ -92,8 +92,6 @@ namespace SimpleJSON
             get => dict.TryGetValue(aKey, out var n) ? n : new JSONMissing();
             set => dict[aKey] = value ?? new JSONNull();
         }
-        public override int Count => dict.Count;
-
         public void Add(string aKey, JSONNode aItem) => this[aKey] = aItem;
 
         internal override void Write(StringBuilder sb)

@@ -11,11 +11,7 @@ using System.Text.Json.Serialization.Metadata;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-        LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17
-    }
+    public enum RuntimePlatform { IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 
     public static class Application
     {
@@ -48,10 +44,10 @@ namespace UnityEngine
         internal static void Reset() { platform = Machine; quitRequested = false; lastOpenedURL = null; }
     }
 
-    public enum DeviceType { Unknown, Handheld, Console, Desktop }
-    public enum GraphicsDeviceType { OpenGL2 = 0, Direct3D9 = 1, Direct3D11 = 2, PlayStation3 = 3, Null = 4, OpenGLES2 = 8, OpenGLES3 = 11, OpenGLCore = 17, Direct3D12 = 18, Metal = 16, Vulkan = 21 }
-    public enum OperatingSystemFamily { Other, MacOSX, Windows, Linux }
-    public enum NPOTSupport { None, Restricted, Full }
+    public enum DeviceType { Desktop = 3 }
+    public enum GraphicsDeviceType { Null = 4 }
+    public enum OperatingSystemFamily { Linux = 3 }
+    public enum NPOTSupport { Full = 2 }
 
     public static class SystemInfo
     {

@@ -17,16 +17,13 @@ namespace UnityEngine.Networking
     [AttributeUsage(AttributeTargets.Method)]
     public class ServerCallbackAttribute : Attribute { }
 
-    public struct NetworkInstanceId : IEquatable<NetworkInstanceId>
+    public struct NetworkInstanceId
     {
         readonly uint id;
         public NetworkInstanceId(uint value) { id = value; }
         public uint Value => id;
-        public bool Equals(NetworkInstanceId o) => id == o.id;
         public override bool Equals(object o) => o is NetworkInstanceId n && n.id == id;
         public override int GetHashCode() => (int)id;
-        public static bool operator ==(NetworkInstanceId a, NetworkInstanceId b) => a.id == b.id;
-        public static bool operator !=(NetworkInstanceId a, NetworkInstanceId b) => a.id != b.id;
         public override string ToString() => id.ToString();
     }
 

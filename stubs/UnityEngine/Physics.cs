@@ -7,10 +7,10 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
-    [Flags] public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
+    public enum ForceMode { Force = 0, Impulse = 1 }
+    public enum RigidbodyInterpolation { }
+    public enum CollisionDetectionMode { }
+    [Flags] public enum RigidbodyConstraints { FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotation = 112 }
 
     public class Rigidbody : Component
     {
@@ -30,9 +30,7 @@ namespace UnityEngine
             switch (mode)
             {
                 case ForceMode.Force: force += f; break;
-                case ForceMode.Acceleration: force += f * mass; break;
                 case ForceMode.Impulse: impulse += f; break;
-                default: impulse += f * mass; break;
             }
         }
         public void AddRelativeForce(Vector3 f) => AddForce(transform.TransformDirection(f));
@@ -44,7 +42,6 @@ namespace UnityEngine
         public bool enabled { get => enabledFlag; set { if (enabledFlag != value) { enabledFlag = value; Engine.version++; } } }
         public bool isTrigger { get => trigger; set => trigger = value; }
         internal bool enabledFlag = true, trigger;
-        public Vector3 center;
         public Rigidbody attachedRigidbody
         {
             get
@@ -57,7 +54,7 @@ namespace UnityEngine
                 return null;
             }
         }
-        internal Vector3 WorldCenter => transform.TransformPoint(center);
+        internal Vector3 WorldCenter => transform.position;
         internal static float MaxAbs(float a, float b) => Math.Max(Math.Abs(a), Math.Abs(b));
         // Every shape is a box or a capsule (a sphere is a capsule with no length).
         internal virtual bool IsBox => false;
@@ -110,7 +107,6 @@ namespace UnityEngine
 
     public struct WheelFrictionCurve
     {
-        public float extremumSlip, extremumValue, asymptoteSlip, asymptoteValue;
         public float stiffness { get; set; }
     }
 
@@ -123,11 +119,12 @@ namespace UnityEngine
 
     public class WheelCollider : Collider
     {
-        public float radius = 0.5f, suspensionDistance = 0.3f;
+        public float radius = 0.5f;
+        internal const float Suspension = 0.3f; // the suspension's travel
         public float motorTorque { get; set; }
         public float brakeTorque { get; set; }
         public float steerAngle { get; set; }
-        public WheelFrictionCurve sidewaysFriction = new WheelFrictionCurve { extremumSlip = 0.2f, extremumValue = 1f, asymptoteSlip = 0.5f, asymptoteValue = 0.75f, stiffness = 1f };
+        public WheelFrictionCurve sidewaysFriction = new WheelFrictionCurve { stiffness = 1f };
         [NonSerialized] internal WheelHit hit;
         [NonSerialized] internal bool grounded;
         [NonSerialized] float spin;
@@ -515,7 +512,7 @@ namespace UnityEngine
             foreach (var c in own)
             {
                 if (c.trigger) continue;
-                float h = c is WheelCollider wc ? wc.radius * Math.Abs(wc.transform.lossyScale.y) + wc.suspensionDistance * 0.5f : c.DownExtent;
+                float h = c is WheelCollider wc ? wc.radius * Math.Abs(wc.transform.lossyScale.y) + WheelCollider.Suspension * 0.5f : c.DownExtent;
                 Vector3 top = c.WorldCenter + Vector3.up * h;
                 float reach = 2f * h + 0.02f + Math.Max(0f, -v.y * dt);
                 if (!Support(top, reach, rb, out var hit)) continue;
@@ -541,7 +538,7 @@ namespace UnityEngine
             float r = w.radius * Math.Abs(w.transform.lossyScale.y);
             Vector3 down = -(rb.transform.up);
             w.grounded = false; w.hit = default;
-            foreach (var h in Cast(w.WorldCenter, down, r + w.suspensionDistance * 0.5f + 0.1f, ~0, false, rb).OrderBy(h => h.distance))
+            foreach (var h in Cast(w.WorldCenter, down, r + WheelCollider.Suspension * 0.5f + 0.1f, ~0, false, rb).OrderBy(h => h.distance))
             {
                 w.grounded = true;
                 w.hit = new WheelHit { collider = h.collider, point = h.point, normal = h.normal };
