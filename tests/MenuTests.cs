@@ -155,7 +155,7 @@ public class MenuTests : SceneTests
         var px = tex.GetPixels32();
         var bytes = new byte[px.Length * 4];
         for (int i = 0; i < px.Length; i++) (bytes[4 * i], bytes[4 * i + 1], bytes[4 * i + 2], bytes[4 * i + 3]) = (px[i].r, px[i].g, px[i].b, px[i].a);
-        var read = new ZXing.BarcodeReaderGeneric().Decode(new ZXing.RGBLuminanceSource(bytes, tex.width, tex.height, ZXing.RGBLuminanceSource.BitmapFormat.RGBA32));
+        var read = new ZXing.BarcodeReaderGeneric { Options = { PureBarcode = true } }.Decode(new ZXing.RGBLuminanceSource(bytes, tex.width, tex.height, ZXing.RGBLuminanceSource.BitmapFormat.RGBA32));
         Assert.NotNull(read);
         return MD5.Desencriptar(read.Text);
     }
