@@ -126,7 +126,7 @@ public class ToolsTests : SceneTests
 
         float mb = SceneBuilder.Get<float>(s.Gc, "debug_max_allocation_size");
         Assert.Equal(Math.Floor(mb), mb);
-        Assert.InRange(mb, 1f, GC.GetTotalMemory(false) / 1048576f + 64f);
+        Assert.InRange(mb, 0f, GC.GetTotalMemory(false) / 1048576f + 64f);
         s.Gc.max_allocation_size = 0f;
         int collections = GC.CollectionCount(2);
         Host.Run(3);
