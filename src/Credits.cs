@@ -67,6 +67,7 @@ public class Credits : MonoBehaviour
     {
         animate = false;
         on_animation = false;
+        StopCoroutine(animation_corrutine);
         animation_target.gameObject.SetActive(false);
 
         if (start_pos != Vector3.zero)

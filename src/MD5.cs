@@ -8,18 +8,23 @@ public static class MD5
 
     public static string Encriptar(string data)
     {
-        RijndaelManaged cipher = CreateCipher();
-        ICryptoTransform encryptor = cipher.CreateEncryptor();
-        byte[] plain = Encoding.UTF8.GetBytes(data);
-        return Convert.ToBase64String(encryptor.TransformFinalBlock(plain, 0, plain.Length));
+        using (RijndaelManaged cipher = CreateCipher())
+        using (ICryptoTransform encryptor = cipher.CreateEncryptor())
+        {
+            byte[] plain = Encoding.UTF8.GetBytes(data);
+            return Convert.ToBase64String(encryptor.TransformFinalBlock(plain, 0, plain.Length));
+        }
     }
 
     public static string Desencriptar(string data)
     {
         byte[] encrypted = Convert.FromBase64String(data);
-        RijndaelManaged cipher = CreateCipher();
-        byte[] plain = cipher.CreateDecryptor().TransformFinalBlock(encrypted, 0, encrypted.Length);
-        return Encoding.UTF8.GetString(plain);
+        using (RijndaelManaged cipher = CreateCipher())
+        using (ICryptoTransform decryptor = cipher.CreateDecryptor())
+        {
+            byte[] plain = decryptor.TransformFinalBlock(encrypted, 0, encrypted.Length);
+            return Encoding.UTF8.GetString(plain);
+        }
     }
 
     private static RijndaelManaged CreateCipher()

@@ -37,11 +37,10 @@ public class SmsComponent : MonoBehaviour{
                 WaitingParent = WaitingParent.parent;
             }
 
-            DontDestroyOnLoad(WaitingParent.gameObject);
-
             if (instance == null)
             {
                 instance = this;
+                DontDestroyOnLoad(WaitingParent.gameObject);
             }
             else
             {

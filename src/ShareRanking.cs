@@ -64,7 +64,7 @@ public class ShareRanking : MonoBehaviour
             yield return w.SendWebRequest();
             if (w.isNetworkError || w.isHttpError)
             {
-                print(w.error);
+                handleWebClientException(new System.Exception(w.error));
             }
             else
             {
@@ -175,12 +175,16 @@ public class ShareRanking : MonoBehaviour
         #region Establish Conection
         try
         {
-            response = client.UploadString(url, "post", jsonToSend.ToString());
+            response = client.UploadString(url, "POST", jsonToSend.ToString());
         }
         catch (System.Exception e)
         {
             handleWebClientException(e);
             return;
+        }
+        finally
+        {
+            client.Dispose();
         }
         #endregion
 

@@ -81,8 +81,8 @@ public class ToolsTests : SceneTests
         Host.Reset();
         var roll = Obj("credits_text");
         roll.transform.position = new Vector3(0, -300, 0);
-        // The roll carries its own Credits, so the restart's SetActive(false) stops the running lerp.
-        var credits = roll.AddComponent<Credits>();
+        // Credits sits beside the roll, on the object whose trigger restarts it, so SetActive(false) stops no lerp.
+        var credits = Obj("credits").AddComponent<Credits>();
         credits.animation_target = roll.transform;
         credits.animation_speed = 30f;
         credits.offset_target_position = 120f;
