@@ -48,9 +48,13 @@ public class AnimationsController : MonoBehaviour
     {
         if (UIManager.instance.SelectedMode != RaceMode.MultiPlayer)
         {
-            // Only single player computes the ratio here. The clamp keeps it in 0..1, e.g. speed
-            // 30 of max_speed 60 gives 0.5.
+            // The clamp keeps it in 0..1, e.g. speed 30 of max_speed 60 gives 0.5.
             _accelerate_temp = Mathf.Clamp((_car.speed / _car.max_speed), 0f, 1f);
+        }
+        else
+        {
+            // A networked car reads the synced speed (m/s), as CarSoundController does.
+            _accelerate_temp = Mathf.Clamp((GetComponent<NetworkSyncTransform>().pVelocity * 3.6f / _car.max_speed), 0f, 1f);
         }
 
         _target_animator.SetFloat(_accelerate, _accelerate_temp);
@@ -59,9 +63,9 @@ public class AnimationsController : MonoBehaviour
 
     private void SteerAnimation()
     {
-        // Eases toward a non-zero target until within 0.01 of its size, then snaps. With a zero
+        // Eases toward a non-zero target until within 0.01 of it, then snaps. With a zero
         // target it eases back until under 0.01, then snaps to 0.
-        if (_steering_target!=0f && Mathf.Abs(_steer_temp)+0.01<= Mathf.Abs(_steering_target))
+        if (_steering_target!=0f && Mathf.Abs(_steering_target - _steer_temp) >= 0.01)
         {
             _steer_temp = Mathf.Lerp(_steer_temp, _steering_target, _steering_speed * Time.deltaTime);                
         }else if (_steering_target==0f && Mathf.Abs(_steer_temp)-0.01 >= Mathf.Abs(_steering_target))

@@ -153,7 +153,7 @@ public class BehaviorEasyCarControl : BehaviorCarControl
 
             // now sent the input to the car controller:
             
-            Vector3 localTarget2 = m_Transform.InverseTransformPoint(m_Target.position);
+            Vector3 localTarget2 = m_Transform.InverseTransformPoint(targetPos);
 
             // Steering uses the avoidance angle while an obstacle is active, else the bearing to the
             // target. It flips sign when reversing so that backing up turns the right way.

@@ -59,6 +59,8 @@ public class CameraController : MonoBehaviour
 
     Transform look_point;
     Vector3 ref_velocity = Vector3.zero;
+    Vector3 ref_velocity_forward = Vector3.zero;
+    Vector3 ref_velocity_high = Vector3.zero;
 
     // Use this for initialization
     void Start()
@@ -110,8 +112,7 @@ public class CameraController : MonoBehaviour
             {
 
 
-                // One ref_velocity is shared by every SmoothDamp call in this frame, so the side,
-                // forward and height smoothing affect each other.
+                // Side, forward and height smoothing each keep their own velocity.
                 transform.localPosition = Vector3.SmoothDamp(transform.localPosition, new Vector3(side_movement_length, transform.localPosition.y, transform.localPosition.z), ref ref_velocity, side_inc_mov_speed);
             }
 
@@ -157,7 +158,7 @@ public class CameraController : MonoBehaviour
                 if (transform.localPosition.z >= (back_pos.localPosition.z - forward_movement_length + 0.02f))
                 {
 
-                    transform.localPosition = Vector3.SmoothDamp(transform.localPosition, new Vector3(transform.localPosition.x, transform.localPosition.y, back_pos.localPosition.z + forward_offset), ref ref_velocity, forward_inc_mov_speed);
+                    transform.localPosition = Vector3.SmoothDamp(transform.localPosition, new Vector3(transform.localPosition.x, transform.localPosition.y, back_pos.localPosition.z + forward_offset), ref ref_velocity_forward, forward_inc_mov_speed);
                 }
                 else
                 {
@@ -171,7 +172,7 @@ public class CameraController : MonoBehaviour
                 if (transform.localPosition.z <= (back_pos.localPosition.z - 0.02f))
                 {
 
-                    transform.localPosition = Vector3.SmoothDamp(transform.localPosition, new Vector3(transform.localPosition.x, transform.localPosition.y, back_pos.localPosition.z + forward_offset), ref ref_velocity, forward_dec_mov_speed);
+                    transform.localPosition = Vector3.SmoothDamp(transform.localPosition, new Vector3(transform.localPosition.x, transform.localPosition.y, back_pos.localPosition.z + forward_offset), ref ref_velocity_forward, forward_dec_mov_speed);
                 }
                 else
                 {
@@ -226,7 +227,7 @@ public class CameraController : MonoBehaviour
         }
 
         // Height smoothing runs in both views, unlike the side and forward movement.
-        transform.localPosition = Vector3.SmoothDamp(transform.localPosition, new Vector3(transform.localPosition.x, final_high, transform.localPosition.z), ref ref_velocity, final_mov_speed);
+        transform.localPosition = Vector3.SmoothDamp(transform.localPosition, new Vector3(transform.localPosition.x, final_high, transform.localPosition.z), ref ref_velocity_high, final_mov_speed);
 
     }
 

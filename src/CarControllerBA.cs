@@ -1119,14 +1119,17 @@ public class CarControllerBA : MonoBehaviour
         float minMagnitude = (_is_user_control) ? _time_restart : _time_restart_ia;// is being controlled by user
         if (flipped || race_car_controller.restartIsNeeded() || is_ia_stop_moving)
         {
-            // resetTime is not cleared when the condition clears, so separate short stalls add up
-            // toward a reset.
+            // resetTime is cleared when the condition clears, so only one unbroken stall counts.
             resetTime += Time.deltaTime;
             if (resetTime > minMagnitude)
             {
                 race_car_controller.RestartTransformCar();
                 resetTime = 0f;
             }
+        }
+        else
+        {
+            resetTime = 0f;
         }
     }
 

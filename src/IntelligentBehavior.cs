@@ -9,10 +9,11 @@ public class IntelligentBehavior {
 
     public IntelligentBehavior(Transform transformCarAI) {
         this.transformCarAI = transformCarAI;
-        // Only Easy assigns a factory. Any other difficulty leaves it null, and the next call then
-        // throws.
+        // Every difficulty builds the one behaviour there is, with that difficulty's settings.
         switch (Singleton<RaceManager>.Instance.typeDifficultyGame) {
             case TypeDifficulty.Easy:
+            case TypeDifficulty.Normal:
+            case TypeDifficulty.Hard:
                 diffLevelFactory = new EasyFactory(Singleton<RaceManager>.Instance.SettingsBehaviorAIGame);
                 break;
 

@@ -572,7 +572,7 @@ public class NetworkPlayerController : NetworkBehaviour {
 	[ClientRpc]
 	public void RpcSetSupportPosition(SupportPosition pos){
 		if (!isServer && items_manager.currentItem != null) {
-			items_manager.currentItem.Fire ();
+			FindObjectAndSetParent (items_manager.currentItem.GetComponent<NetworkIdentity> ().netId, pos);
 		}
 	}
 

@@ -36,7 +36,7 @@ public class NodeWayPoint : MonoBehaviour {
 
     private void Awake() {
         value = transform;
-        // Randomisation starts from the waypoint's own position.
+        // Replaced at once by the random point beside the waypoint.
         positionUnitSphere = value.position;
         GenerateRandomPosition();
         isVisited = false;
@@ -45,9 +45,8 @@ public class NodeWayPoint : MonoBehaviour {
     #region Methods
     private void GenerateRandomPosition() {
         Vector3 randomPoint = value.position + Random.onUnitSphere;
-        // This adds on top of position, so the result is roughly twice the position, plus a
-        // unit-sphere offset on x and z. The y value becomes 2·position.y.
-        positionUnitSphere += new Vector3(randomPoint.x, value.position.y, randomPoint.z);
+        // The waypoint's position plus a unit-sphere offset on x and z, at the waypoint's height.
+        positionUnitSphere = new Vector3(randomPoint.x, value.position.y, randomPoint.z);
     }
 
     /// <summary>

@@ -197,7 +197,7 @@ public class RaceManager : Singleton<RaceManager>
         }
         catch (Exception e)
         {
-
+            Debug.LogError(e);
         }
     }
 
@@ -682,7 +682,9 @@ public class RaceManager : Singleton<RaceManager>
                 yield return new WaitForSeconds(0.1f);
                 // Sorted in ascending "ahead" order: the comparer returns 1 when A is ahead, so
                 // the leader ends last in the array and position = Length - i gives it 1. With 6
-                // cars, index 5 becomes position 1 and index 0 becomes position 6.
+                // cars, index 5 becomes position 1 and index 0 becomes position 6. Destroyed cars
+                // are dropped first, so the array sorted is the one numbered below.
+                ChekNullCar();
                 Array.Sort(raceCarPosition, new OrderRacePosition());
                 for (int i = 0; i < raceCarPosition.Length; i++)
                 {
@@ -709,9 +711,8 @@ public class RaceManager : Singleton<RaceManager>
         {
             try
             {
-                // A destroyed car compacts raceCarPosition while Array.Sort is still running over
-                // the old array; the sort finishes on the old array and the compacted one is used
-                // from the next tick.
+                // The ranking coroutine drops destroyed cars before it sorts; a null met here
+                // still compacts raceCarPosition.
                 if (_objA == null || _objB == null)
                 {
                     Singleton<RaceManager>.Instance.ChekNullCar();

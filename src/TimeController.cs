@@ -21,10 +21,10 @@ public class TimeController : Singleton<TimeController>
                 // Counts hundredths of a second: at 60 fps each frame adds about 1.67.
                 milliseconds += Time.deltaTime * 100;
 
-                // Past 99 the counter restarts at 0 and drops the excess.
-                if (milliseconds > 99)
+                // At 100 the counter carries one second and keeps the excess.
+                if (milliseconds >= 100)
                 {
-                    milliseconds = 0;
+                    milliseconds -= 100;
                     seconds++;
                     if (seconds > 59)
                     {

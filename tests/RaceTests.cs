@@ -112,10 +112,13 @@ public class RaceTests : SceneTests
         s.Lobby.HostRace();
         var laps = new List<string>();
         var positions = new List<string>();
+        float accelerate = 0;
         Assert.True(Program.Drive(null, new Person(s), () =>
         {
             Track(laps, s.UI.laps_text.text);
             Track(positions, s.UI.race_pos_text.text);
+            var driver = s.Lobby.local_player?.GetComponent<CarControllerBA>().character_container.GetComponentInChildren<Animator>();
+            if (driver != null) accelerate = Math.Max(accelerate, driver.GetFloat(Animator.StringToHash("accelerate")));
             return s.UI.end_race_ui.activeSelf;
         }, 300), "no end panel within 300 s");
 
@@ -128,6 +131,7 @@ public class RaceTests : SceneTests
         Assert.Empty(s.Race.race_finish_car_list);
         Assert.True(s.UI.mp_finish_race_text.activeSelf);
         Assert.Equal("1", s.UI.end_race_pos_text.text);
+        Assert.True(accelerate > 0.3f, "the driver's accelerate animation never played");
         Assert.Empty(Host.Exceptions);
     }
 
@@ -216,6 +220,25 @@ public class RaceTests : SceneTests
         Assert.Empty(Host.Exceptions);
     }
 
+    // Job 5: short wrong-way spells, each righted before 3 s, do not add up to a reset.
+    [Fact]
+    public void Short_wrong_way_spells_do_not_add_up_to_a_reset()
+    {
+        var s = Scene(RaceMode.TimeTrial);
+        var car = s.Player;
+        Started(car);
+        var placed = new Vector3(20, 1.5f, -47);
+        car.transform.position = placed;
+        foreach (float yaw in new[] { 270f, 90f, 270f })
+        {
+            car.transform.rotation = Quaternion.Euler(0, yaw, 0);
+            Host.Run(yaw == 90f ? 5 : 100);
+        }
+        Assert.Equal(placed.z, car.transform.position.z, 2);
+        Assert.Equal(270f, Yaw(car), 1);
+        Assert.Empty(Host.Exceptions);
+    }
+
     // Job 6: an AI kart steers around a wall on its line (DrawingRays, avoidance angle) and keeps to the route.
     [Fact]
     public void AI_kart_steers_around_an_obstacle_and_follows_the_route()
@@ -239,6 +262,23 @@ public class RaceTests : SceneTests
         Assert.Equal(new[] { "WP00", "WP01", "WP02", "WP03" }, route);
         Assert.True(gap > 1.5f, $"the kart passed {gap} m from the obstacle's centre");
         Assert.Empty(Host.Exceptions);
+    }
+
+    // Job 6: at Normal and Hard difficulty the AI karts are built with that difficulty's settings and drive.
+    [Theory]
+    [InlineData(TypeDifficulty.Normal)]
+    [InlineData(TypeDifficulty.Hard)]
+    public void AI_karts_drive_at_every_difficulty(TypeDifficulty difficulty)
+    {
+        var s = Scene(RaceMode.SinglePlayer);
+        s.Race.typeDifficultyGame = difficulty;
+        s.Race.SettingsLevelsDifficulty.Add(s.Race.SettingsLevelsDifficulty[0]);
+        s.Race.SettingsLevelsDifficulty.Add(s.Race.SettingsLevelsDifficulty[0]);
+        var ai = s.AICars.First();
+        Vector3 p0 = ai.transform.position;
+        Host.Run(400);
+        Assert.Empty(Host.Exceptions);
+        Assert.True(Vector3.Distance(ai.transform.position, p0) > 20, "the AI kart did not drive");
     }
 
     // Job 7: the standard-assets CarAIControl turns and drives its car to its target.
@@ -380,6 +420,8 @@ public class RaceTests : SceneTests
         float longest = Math.Max(Length("WP03", "WP03_A1", "WP03_A2", "WP04"), Length("WP03", "WP03_B1", "WP03_B2", "WP04"));
         Assert.InRange(g.BreadthFirstSearch(loop[2], loop[11]), longest + tail - 0.01f, longest + tail + 0.01f);
         Assert.Equal(0f, g.BreadthFirstSearch(loop[11], loop[11]));
+        foreach (var w in s.Waypoints)
+            Assert.InRange(Vector3.Distance(w.positionUnitSphere, w.transform.position), 0f, 1.01f);
     }
 
     // NodeWayPoint's weights for the race difficulty set GraphWaypoint's branch choice in proportion.
@@ -411,5 +453,8 @@ public class RaceTests : SceneTests
         s.Race.PauseRace(false);
         Host.Run(25);
         Assert.Equal("00:02:00", s.UI.race_time_text.text);
+        Time.timeScale = 1.5f; // 3 hundredths a frame: the carry past 100 is kept
+        Host.Run(100);
+        Assert.Equal("00:05:00", s.UI.race_time_text.text);
     }
 }
