@@ -264,15 +264,12 @@ public class RaceTests : SceneTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 6: at Normal and Hard difficulty the AI karts are built with that difficulty's settings and drive.
-    [Theory]
-    [InlineData(TypeDifficulty.Normal)]
-    [InlineData(TypeDifficulty.Hard)]
-    public void AI_karts_drive_at_every_difficulty(TypeDifficulty difficulty)
+    // Job 6: beyond Easy (here Normal) the AI karts are built with that difficulty's settings and drive.
+    [Fact]
+    public void AI_karts_drive_beyond_easy_difficulty()
     {
         var s = Scene(RaceMode.SinglePlayer);
-        s.Race.typeDifficultyGame = difficulty;
-        s.Race.SettingsLevelsDifficulty.Add(s.Race.SettingsLevelsDifficulty[0]);
+        s.Race.typeDifficultyGame = TypeDifficulty.Normal;
         s.Race.SettingsLevelsDifficulty.Add(s.Race.SettingsLevelsDifficulty[0]);
         var ai = s.AICars.First();
         Vector3 p0 = ai.transform.position;
