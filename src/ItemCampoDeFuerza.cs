@@ -7,7 +7,8 @@ public class ItemCampoDeFuerza : Item
     private MyDestroyObject destroyObject;
 
     /// <summary>
-    /// Replaced by destroyObject.time when a MyDestroyObject is assigned in the inspector.
+    /// Replaced by destroyObject.time when a MyDestroyObject is assigned in the inspector or found on
+    /// the item.
     /// </summary>
     private float timeToDestroy = 5;
     private bool used;
@@ -93,12 +94,13 @@ public class ItemCampoDeFuerza : Item
         transform.SetParent(itemsManager.supportOfItems.transform);
         transform.localPosition = Vector3.zero;
 
-        // If found by GetComponent instead, timeToDestroy stays 5.
+        // If the field is empty, the destroyer is found by GetComponent. Without one,
+        // timeToDestroy stays 5.
         if (!destroyObject)
         {
             destroyObject = GetComponent<MyDestroyObject>();
         }
-        else
+        if (destroyObject)
         {
             timeToDestroy = destroyObject.time;
         }

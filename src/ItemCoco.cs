@@ -335,7 +335,7 @@ public class ItemCoco : Item {
                     {
                         closest = distance;
                         objetive = player;
-                        CancelInvoke("CorrectHeight");
+                        correctHeight = false;
                     }
                 }
             }

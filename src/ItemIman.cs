@@ -101,8 +101,9 @@ public class ItemIman : Item {
         }
         else
         {
-            // AI has no item UI, so it activates the stolen item after 1 s.
-            Invoke("ItemSelectionTime", 1);
+            // AI has no item UI, so it activates the stolen item after 1 s. The owner's
+            // ItemsManager runs the timer, because the magnet is destroyed at once.
+            itemsManager.Invoke("ItemSelectionTime", 1);
         }
     }
 
@@ -135,11 +136,11 @@ public class ItemIman : Item {
             else if(!itemsManager.isIA)
             {
                 UIManager.instance.HideItemsUI();
-                Invoke("EnableCollider", 1f);
             }
 
             if (!isNetworkActive)
             {
+                Invoke("EnableCollider", 1f);
                 AudioManager.instance.PlayItemSound(itemsManager.audioSource, (int)itemsManager.availableItem, true);
             }
 

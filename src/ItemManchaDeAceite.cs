@@ -126,7 +126,9 @@ public class ItemManchaDeAceite : Item {
 
     public override void DestroyEffect()
     {
-        // The slick is removed one second after a hit, not at once.
+        // The slick is removed one second after a hit, not at once, but it takes no other car
+        // meanwhile.
+        capsuleCollider.enabled = false;
         Destroy(gameObject, 1);
     }
 }

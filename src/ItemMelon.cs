@@ -80,7 +80,9 @@ public class ItemMelon : Item
 
             Smooth(transform.position, new Vector3(transform.position.x, pointHeight, transform.position.z));
 
-            if (rb.velocity.magnitude > 2f && rb.velocity.magnitude <= 30f)
+            // A held melon has no velocity and a launched one starts at speed (3 or more), so only
+            // a launched melon that has slowed to 2 or less explodes here.
+            if (rb.velocity.magnitude > 0f && rb.velocity.magnitude <= 2f)
             {
                 if(!isNetworkActive || (isNetworkActive && isServer))
                 {
@@ -132,7 +134,7 @@ public class ItemMelon : Item
             Vector3 velocity = new Vector3(direction.x, 0, direction.z).normalized * speed;
             rb.velocity = velocity;
 
-            if (isNetworkActive && isLocalPlayer)
+            if (isNetworkActive && isServer)
             {
                 RpcUpdatePositionAndVelocity(transform.position, velocity);
             }

@@ -147,8 +147,8 @@ public class ItemPinna : Item
         if (isNetworkActive && !isServer)
         {
             // DestroyEffect's explosion is not spawned over the network, so clients make their own
-            // at the target car.
-            Instantiate(explosionPrefab, firstCar.position, new Quaternion());
+            // at the target car, or where the item is if no target was chosen yet.
+            Instantiate(explosionPrefab, firstCar ? firstCar.position : transform.position, new Quaternion());
         }
     }
 

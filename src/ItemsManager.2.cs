@@ -160,13 +160,22 @@ public partial class ItemsManager : MonoBehaviour {
 
     /// <summary>
     /// Returns the type taken from this car, or NULL if it had nothing. A live item is destroyed,
-    /// and an unused one is cleared together with its UI.
+    /// and an unused one, or the one a live item still holds (a triple partly fired), is cleared
+    /// together with its UI.
     /// </summary>
     public ItemType StealItem () {
         if (currentItem) {
             ItemType item = curretItemEnum;
             curretItemEnum = ItemType.NULL;
             Destroy (currentItem.gameObject);
+            if (availableItem == item) {
+                availableItem = ItemType.NULL;
+                if (isNetworkActive) {
+                    networkPlayerController.RpcHideItemsUI ();
+                } else if (!isIA) {
+                    UIManager.instance.HideItemsUI ();
+                }
+            }
             return item;
         } else {
             if (HasAvailableItem ()) {
@@ -193,8 +202,8 @@ public partial class ItemsManager : MonoBehaviour {
     }
 
     public void StopCar () {
-        StopCoroutine (StopCarCoroutine ());
-        StartCoroutine (StopCarCoroutine ());
+        StopCoroutine ("StopCarCoroutine");
+        StartCoroutine ("StopCarCoroutine");
     }
 
     IEnumerator StopCarCoroutine () {
@@ -213,8 +222,8 @@ public partial class ItemsManager : MonoBehaviour {
     }
 
     public void ResaveCar () {
-        StopCoroutine (ResaveCarCoroutine ());
-        StartCoroutine (ResaveCarCoroutine ());
+        StopCoroutine ("ResaveCarCoroutine");
+        StartCoroutine ("ResaveCarCoroutine");
     }
 
     IEnumerator ResaveCarCoroutine () {

@@ -184,19 +184,21 @@ public class ItemTests : IDisposable
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 9, coconut and melon: one press arms it on the support, the target run launches it, and it stops the kart ahead.
+    // Job 9, coconut and melon: one press arms it on the support, the target run launches it, and it stops the kart ahead
+    // (a melon launched at an ordinary speed, 25 from a kart at 5, too: issue 23, find 6).
     [Theory]
-    [InlineData(ItemType.COCO)]
-    [InlineData(ItemType.MELON)]
-    public void Coconut_and_melon_arm_launch_and_stop_the_kart_ahead(ItemType item)
+    [InlineData(ItemType.COCO, 15f)]
+    [InlineData(ItemType.MELON, 15f)]
+    [InlineData(ItemType.MELON, 5f)]
+    public void Coconut_and_melon_arm_launch_and_stop_the_kart_ahead(ItemType item, float speed)
     {
         var s = Scene(true);
         var player = s.Player;
         var ai = s.AICars.ToList();
         var center = player.GetComponent<ItemsManager>().supportOfItems.targets[(int)SupportPosition.CENTER];
         float launchSide = center.xAxis.Evaluate(center.finalValue);
-        Place(player, -30, -50, 15);
-        Place(ai[0], -20, -50 - launchSide, 15);
+        Place(player, -30, -50, speed);
+        Place(ai[0], -20, -50 - launchSide, speed);
         Place(ai[1], -2, -44);
         Place(ai[2], -2, -56);
         Input.SetAxis("Vertical", 1f);
@@ -287,6 +289,28 @@ public class ItemTests : IDisposable
         Assert.Empty(Host.Exceptions);
     }
 
+    // Issue 23, finds 11, 15 and 5: an AI kart's magnet switches on, takes the player's partly fired triple with its
+    // HUD, and the AI kart then gets that triple.
+    [Fact]
+    public void AI_magnet_steals_a_partly_fired_triple_and_gets_it()
+    {
+        var s = Scene(false);
+        var player = s.Player;
+        var ai = s.AICars.First();
+        Place(ai, player.transform.position.x + 3.5f, player.transform.position.z);
+        var items = Give(s, player, ItemType.VELOCIMETRO_MULTIPLE);
+        PressK(1);
+        Assert.Equal("2", s.UI.items_ammount_text.text);
+        var aiItems = Give(s, ai, ItemType.IMAN);
+        Assert.IsType<ItemIman>(aiItems.currentItem);
+
+        Assert.True(Host.RunUntil(() => items.currentItem == null, 1.5f));
+        Assert.Equal(ItemType.NULL, items.availableItem);
+        Assert.False(s.UI.items_ui.activeSelf);
+        Assert.True(Host.RunUntil(() => aiItems.availableItem == ItemType.VELOCIMETRO_MULTIPLE, 1.5f));
+        Assert.Empty(Host.Exceptions);
+    }
+
     // Job 9, oil: the slick (or each of the three) dropped behind the player spins the kart that follows.
     [Theory]
     [InlineData(ItemType.MANCHA_DE_ACEITE)]
@@ -322,6 +346,26 @@ public class ItemTests : IDisposable
         Assert.True(turned > 100f, $"turned {turned}");
         Assert.True(Car(ai[0]).FinishRace);
         Assert.False(Car(player).StoppedCar);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    // Issue 23, find 14: only the first kart over a slick skids; the one close behind it drives on.
+    [Fact]
+    public void Oil_spins_only_the_first_kart_over_it()
+    {
+        var s = Scene(true);
+        var ai = s.AICars.ToList();
+        Place(s.Player, -10, -50, 15);
+        Place(ai[0], -25, -50, 15);
+        Place(ai[1], -29, -50, 15);
+        Place(ai[2], -30, -56);
+        Input.SetAxis("Vertical", 1f);
+
+        Give(s, s.Player, ItemType.MANCHA_DE_ACEITE);
+        PressK(3);
+        Assert.True(Host.RunUntil(() => Car(ai[0]).StoppedCar, 1.5f));
+        Host.Run(40);
+        Assert.False(Car(ai[1]).StoppedCar);
         Assert.Empty(Host.Exceptions);
     }
 
