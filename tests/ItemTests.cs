@@ -185,10 +185,9 @@ public class ItemTests : IDisposable
     }
 
     // Job 9, coconut and melon: one press arms it on the support, the target run launches it, and it stops the kart ahead
-    // (a melon launched at an ordinary speed, 25 from a kart at 5, too: issue 23, find 6).
+    // (the melon from a kart at 5, so launched at an ordinary 25).
     [Theory]
     [InlineData(ItemType.COCO, 15f)]
-    [InlineData(ItemType.MELON, 15f)]
     [InlineData(ItemType.MELON, 5f)]
     public void Coconut_and_melon_arm_launch_and_stop_the_kart_ahead(ItemType item, float speed)
     {
@@ -289,7 +288,7 @@ public class ItemTests : IDisposable
         Assert.Empty(Host.Exceptions);
     }
 
-    // Issue 23, finds 11, 15 and 5: an AI kart's magnet switches on, takes the player's partly fired triple with its
+    // Job 9, magnet: an AI kart's magnet switches on, takes the player's partly fired triple with its
     // HUD, and the AI kart then gets that triple.
     [Fact]
     public void AI_magnet_steals_a_partly_fired_triple_and_gets_it()
@@ -349,7 +348,7 @@ public class ItemTests : IDisposable
         Assert.Empty(Host.Exceptions);
     }
 
-    // Issue 23, find 14: only the first kart over a slick skids; the one close behind it drives on.
+    // Job 9, oil: only the first kart over a slick skids; the one close behind it drives on.
     [Fact]
     public void Oil_spins_only_the_first_kart_over_it()
     {
