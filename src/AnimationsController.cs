@@ -12,6 +12,7 @@ public class AnimationsController : MonoBehaviour
     private CarSoundController _sound_controller;
 
     private NetworkPlayerController _network_car;
+    private NetworkSyncTransform _network_sync;
     private Animator _target_animator;
 
     public float _steering_speed=1;
@@ -29,6 +30,7 @@ public class AnimationsController : MonoBehaviour
         if (UIManager.instance.SelectedMode == RaceMode.MultiPlayer)
         {
             _network_car = GetComponent<NetworkPlayerController>();
+            _network_sync = GetComponent<NetworkSyncTransform>();
         }
 
         // The Animator must sit under the car's character_container.
@@ -54,7 +56,7 @@ public class AnimationsController : MonoBehaviour
         else
         {
             // A networked car reads the synced speed (m/s), as CarSoundController does.
-            _accelerate_temp = Mathf.Clamp((GetComponent<NetworkSyncTransform>().pVelocity * 3.6f / _car.max_speed), 0f, 1f);
+            _accelerate_temp = Mathf.Clamp((_network_sync.pVelocity * 3.6f / _car.max_speed), 0f, 1f);
         }
 
         _target_animator.SetFloat(_accelerate, _accelerate_temp);
