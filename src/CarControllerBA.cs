@@ -1116,12 +1116,12 @@ public class CarControllerBA : MonoBehaviour
         bool is_ia_stop_moving = (speed < _minVelocityForRestart) && !finish_race && (stayColliding || !_is_user_control);
 
         // Seconds a reset condition must build up: 3 for players, 1.5 for AI.
-        float minMagnitude = (_is_user_control) ? _time_restart : _time_restart_ia;// is being controlled by user
+        float restartDelay = (_is_user_control) ? _time_restart : _time_restart_ia;// is being controlled by user
         if (flipped || race_car_controller.restartIsNeeded() || is_ia_stop_moving)
         {
             // resetTime is cleared when the condition clears, so only one unbroken stall counts.
             resetTime += Time.deltaTime;
-            if (resetTime > minMagnitude)
+            if (resetTime > restartDelay)
             {
                 race_car_controller.RestartTransformCar();
                 resetTime = 0f;
