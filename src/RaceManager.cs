@@ -357,7 +357,7 @@ public class RaceManager : Singleton<RaceManager>
         // left slot -offset from the centre line, so the two slots are four diameters apart.
         // Throws if the AI prefab has no "Colliders/ColliderBottom" capsule, because
         // getCarBodyCollider then returns null.
-        float startPositionHeight = ((_bodySmallCollider.radius) * 2 * 2);
+        float startPositionSideOffset = ((_bodySmallCollider.radius) * 2 * 2);
 
         Vector3 rightRowPosition;
         Vector3 leftRowPosition;
@@ -371,14 +371,14 @@ public class RaceManager : Singleton<RaceManager>
             // follows the start waypoint's heading rather than world X.
             rowPositions.GetComponent<Transform>().rotation = rotationInitialPosition;
             rightRowPosition = firstPosition + normalizedHeadingVector * (pos * unitsForSide);
-            rightRowPosition += rowPositions.transform.right * (startPositionHeight);
+            rightRowPosition += rowPositions.transform.right * (startPositionSideOffset);
             rowPositions.GetComponent<Transform>().position = rightRowPosition;
             rowPositions.transform.SetParent(positionsContainerGenerated.transform);
 
             GameObject leftRowPositions = new GameObject();
             leftRowPositions.GetComponent<Transform>().rotation = rotationInitialPosition;
             leftRowPosition = rightRowPosition;
-            leftRowPosition -= leftRowPositions.transform.right * (startPositionHeight * 2);
+            leftRowPosition -= leftRowPositions.transform.right * (startPositionSideOffset * 2);
 
             leftRowPositions.GetComponent<Transform>().position = leftRowPosition;
             leftRowPositions.transform.SetParent(positionsContainerGenerated.transform);
