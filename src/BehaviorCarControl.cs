@@ -334,7 +334,7 @@ public abstract class BehaviorCarControl : AbstractBehaviorAIProducts
     }
 
     float half_DistanceRay;
-    float oneThird_DistanceRay;
+    float closeThreshold_DistanceRay;
 
     public LayerMask ignorelayerMask;
 
@@ -394,8 +394,8 @@ public abstract class BehaviorCarControl : AbstractBehaviorAIProducts
             // Integer division. With frontRayDistance 20, 20/2 = 10 and 20/3 = 6, so the threshold
             // is 16. Hits beyond 16 are near and hits within 16 are close.
             half_DistanceRay = m_controlSetting.rayCastSettings.frontRayDistance / 2;
-            oneThird_DistanceRay = m_controlSetting.rayCastSettings.frontRayDistance / 3+ half_DistanceRay;
-            if (hitRay.distance > oneThird_DistanceRay)
+            closeThreshold_DistanceRay = m_controlSetting.rayCastSettings.frontRayDistance / 3+ half_DistanceRay;
+            if (hitRay.distance > closeThreshold_DistanceRay)
             {
                 tempS.nearObstacle = true;
             }
@@ -432,8 +432,8 @@ public abstract class BehaviorCarControl : AbstractBehaviorAIProducts
             tempFR.typeRayCast = TypeRayCast.FrontSideRayCast;
             tempFR.sideRay = SideRay.LeftRay;
             half_DistanceRay = m_controlSetting.rayCastSettings.frontSideRayDistance / 2;
-            oneThird_DistanceRay = m_controlSetting.rayCastSettings.frontSideRayDistance / 3 + half_DistanceRay;
-            if (hitRay.distance > oneThird_DistanceRay)
+            closeThreshold_DistanceRay = m_controlSetting.rayCastSettings.frontSideRayDistance / 3 + half_DistanceRay;
+            if (hitRay.distance > closeThreshold_DistanceRay)
             {
                 tempFR.nearObstacle = true;
             }
@@ -467,8 +467,8 @@ public abstract class BehaviorCarControl : AbstractBehaviorAIProducts
             tempSl.typeRayCast = TypeRayCast.FrontSideRayCast;
             tempSl.sideRay = SideRay.RightRay; 
             half_DistanceRay = m_controlSetting.rayCastSettings.frontSideRayDistance / 2;
-            oneThird_DistanceRay = m_controlSetting.rayCastSettings.frontSideRayDistance / 3 + half_DistanceRay;
-            if (hitRay.distance > oneThird_DistanceRay)
+            closeThreshold_DistanceRay = m_controlSetting.rayCastSettings.frontSideRayDistance / 3 + half_DistanceRay;
+            if (hitRay.distance > closeThreshold_DistanceRay)
             {
                 tempSl.nearObstacle = true;
             }
@@ -507,8 +507,8 @@ public abstract class BehaviorCarControl : AbstractBehaviorAIProducts
             tempF.typeRayCast = TypeRayCast.LateralRayCast;
             tempF.sideRay = SideRay.LeftRay; 
             half_DistanceRay = m_controlSetting.rayCastSettings.LateralRayDistance / 2;
-            oneThird_DistanceRay = m_controlSetting.rayCastSettings.LateralRayDistance / 3 + half_DistanceRay;
-            if (hitRay.distance > oneThird_DistanceRay)
+            closeThreshold_DistanceRay = m_controlSetting.rayCastSettings.LateralRayDistance / 3 + half_DistanceRay;
+            if (hitRay.distance > closeThreshold_DistanceRay)
             {
                 tempF.nearObstacle = true;
             }
@@ -548,8 +548,8 @@ public abstract class BehaviorCarControl : AbstractBehaviorAIProducts
             tempFR.typeRayCast = TypeRayCast.LateralRayCast; 
             tempFR.sideRay = SideRay.RightRay;
             half_DistanceRay = m_controlSetting.rayCastSettings.LateralRayDistance / 2;
-            oneThird_DistanceRay = m_controlSetting.rayCastSettings.LateralRayDistance / 3 + half_DistanceRay;
-            if (hitRay.distance > oneThird_DistanceRay)
+            closeThreshold_DistanceRay = m_controlSetting.rayCastSettings.LateralRayDistance / 3 + half_DistanceRay;
+            if (hitRay.distance > closeThreshold_DistanceRay)
             {
                 tempFR.nearObstacle = true;
             }
