@@ -381,40 +381,40 @@ public abstract class BehaviorCarControl : AbstractBehaviorAIProducts
         {
             Debug.DrawRay(start, Quaternion.AngleAxis(m_controlSetting.rayCastSettings.anglefrontRayDistance, m_Transform.up) * fwd * m_controlSetting.rayCastSettings.frontRayDistance, Color.red);
             flagAvoidObstacle++;
-            RayCastInfo tempS = new RayCastInfo();
-            tempS.distance = hitRay.distance;
+            RayCastInfo frontInfo = new RayCastInfo();
+            frontInfo.distance = hitRay.distance;
             // With m_MaxAngleTurn 80, the offset is -60 at contact and 0 at the ray's end. At 10
             // of 20 units it is -30.
-            tempS.avoidSenstivity = Mathf.Lerp(-1 * m_controlSetting.m_MaxAngleTurn  * 3 / 4, 0, hitRay.distance / m_controlSetting.rayCastSettings.frontRayDistance);
-            tempS.positionObstacle = hitRay.point;
-            tempS.nearObstacle = false;
-            tempS.closeObstacle = false;
-            tempS.typeRayCast = TypeRayCast.FrontRayCast; 
-            tempS.sideRay = SideRay.LeftRay;
+            frontInfo.avoidSenstivity = Mathf.Lerp(-1 * m_controlSetting.m_MaxAngleTurn  * 3 / 4, 0, hitRay.distance / m_controlSetting.rayCastSettings.frontRayDistance);
+            frontInfo.positionObstacle = hitRay.point;
+            frontInfo.nearObstacle = false;
+            frontInfo.closeObstacle = false;
+            frontInfo.typeRayCast = TypeRayCast.FrontRayCast; 
+            frontInfo.sideRay = SideRay.LeftRay;
             // Integer division. With frontRayDistance 20, 20/2 = 10 and 20/3 = 6, so the threshold
             // is 16. Hits beyond 16 are near and hits within 16 are close.
             half_DistanceRay = m_controlSetting.rayCastSettings.frontRayDistance / 2;
             closeThreshold_DistanceRay = m_controlSetting.rayCastSettings.frontRayDistance / 3+ half_DistanceRay;
             if (hitRay.distance > closeThreshold_DistanceRay)
             {
-                tempS.nearObstacle = true;
+                frontInfo.nearObstacle = true;
             }
             else
             {
-                tempS.closeObstacle = true;
+                frontInfo.closeObstacle = true;
             }
             CarControllerBA tempCar = hitRay.transform.GetComponent<CarControllerBA>();
             if (tempCar != null)
             {
-                tempS.isCar = true;
-                tempS.velocityObject = tempCar.CurrentSpeed;
+                frontInfo.isCar = true;
+                frontInfo.velocityObject = tempCar.CurrentSpeed;
             }
             else
             {
-                tempS.isCar = false;
-                tempS.velocityObject = 0;
+                frontInfo.isCar = false;
+                frontInfo.velocityObject = 0;
             }
-            infFrontRay.Add(tempS);
+            infFrontRay.Add(frontInfo);
         }
 
         // The positive-angle front-side ray is filed as LeftRay and steers with a negative offset.
@@ -423,71 +423,71 @@ public abstract class BehaviorCarControl : AbstractBehaviorAIProducts
            {
             Debug.DrawRay(start, Quaternion.AngleAxis(m_controlSetting.rayCastSettings.anglefrontSideRayDistance, m_Transform.up) * fwd * m_controlSetting.rayCastSettings.frontSideRayDistance, Color.red);
             flagAvoidObstacle++;
-            RayCastInfo tempFR = new RayCastInfo();
-            tempFR.distance = hitRay.distance;
-            tempFR.avoidSenstivity = Mathf.Lerp(-1 * m_controlSetting.m_MaxAngleTurn * 3 / 4, 0, hitRay.distance / m_controlSetting.rayCastSettings.frontSideRayDistance);
-            tempFR.positionObstacle = hitRay.point;
-            tempFR.nearObstacle = false;
-            tempFR.closeObstacle = false;
-            tempFR.typeRayCast = TypeRayCast.FrontSideRayCast;
-            tempFR.sideRay = SideRay.LeftRay;
+            RayCastInfo frontSideLeftInfo = new RayCastInfo();
+            frontSideLeftInfo.distance = hitRay.distance;
+            frontSideLeftInfo.avoidSenstivity = Mathf.Lerp(-1 * m_controlSetting.m_MaxAngleTurn * 3 / 4, 0, hitRay.distance / m_controlSetting.rayCastSettings.frontSideRayDistance);
+            frontSideLeftInfo.positionObstacle = hitRay.point;
+            frontSideLeftInfo.nearObstacle = false;
+            frontSideLeftInfo.closeObstacle = false;
+            frontSideLeftInfo.typeRayCast = TypeRayCast.FrontSideRayCast;
+            frontSideLeftInfo.sideRay = SideRay.LeftRay;
             half_DistanceRay = m_controlSetting.rayCastSettings.frontSideRayDistance / 2;
             closeThreshold_DistanceRay = m_controlSetting.rayCastSettings.frontSideRayDistance / 3 + half_DistanceRay;
             if (hitRay.distance > closeThreshold_DistanceRay)
             {
-                tempFR.nearObstacle = true;
+                frontSideLeftInfo.nearObstacle = true;
             }
             else
             {
-                tempFR.closeObstacle = true;
+                frontSideLeftInfo.closeObstacle = true;
             }
             CarControllerBA tempCar = hitRay.transform.GetComponent<CarControllerBA>();
             if (tempCar != null)
             {
-                tempFR.velocityObject = tempCar.CurrentSpeed;
-                tempFR.isCar = true;
+                frontSideLeftInfo.velocityObject = tempCar.CurrentSpeed;
+                frontSideLeftInfo.isCar = true;
             }
             else
             {
-                tempFR.isCar = false;
-                tempFR.velocityObject = 0;
+                frontSideLeftInfo.isCar = false;
+                frontSideLeftInfo.velocityObject = 0;
             }
-            infLeftRay.Add(tempFR);
+            infLeftRay.Add(frontSideLeftInfo);
         }
         if (Physics.Raycast(start, Quaternion.AngleAxis(-1 * m_controlSetting.rayCastSettings.anglefrontSideRayDistance, m_Transform.up) * fwd, out hitRay, m_controlSetting.rayCastSettings.frontSideRayDistance, ignorelayerMask))
         {
             Debug.DrawRay(start, Quaternion.AngleAxis(-1 * m_controlSetting.rayCastSettings.anglefrontSideRayDistance, m_Transform.up) * fwd * m_controlSetting.rayCastSettings.frontSideRayDistance, Color.red);
             flagAvoidObstacle++;
-            RayCastInfo tempSl = new RayCastInfo();
-            tempSl.distance = hitRay.distance;
-            tempSl.avoidSenstivity = Mathf.Lerp(m_controlSetting.m_MaxAngleTurn * 3 / 4, 0, hitRay.distance / m_controlSetting.rayCastSettings.frontSideRayDistance);
-            tempSl.positionObstacle = hitRay.point;
-            tempSl.nearObstacle = false;
-            tempSl.closeObstacle = false;
-            tempSl.typeRayCast = TypeRayCast.FrontSideRayCast;
-            tempSl.sideRay = SideRay.RightRay; 
+            RayCastInfo frontSideRightInfo = new RayCastInfo();
+            frontSideRightInfo.distance = hitRay.distance;
+            frontSideRightInfo.avoidSenstivity = Mathf.Lerp(m_controlSetting.m_MaxAngleTurn * 3 / 4, 0, hitRay.distance / m_controlSetting.rayCastSettings.frontSideRayDistance);
+            frontSideRightInfo.positionObstacle = hitRay.point;
+            frontSideRightInfo.nearObstacle = false;
+            frontSideRightInfo.closeObstacle = false;
+            frontSideRightInfo.typeRayCast = TypeRayCast.FrontSideRayCast;
+            frontSideRightInfo.sideRay = SideRay.RightRay; 
             half_DistanceRay = m_controlSetting.rayCastSettings.frontSideRayDistance / 2;
             closeThreshold_DistanceRay = m_controlSetting.rayCastSettings.frontSideRayDistance / 3 + half_DistanceRay;
             if (hitRay.distance > closeThreshold_DistanceRay)
             {
-                tempSl.nearObstacle = true;
+                frontSideRightInfo.nearObstacle = true;
             }
             else
             {
-                tempSl.closeObstacle = true;
+                frontSideRightInfo.closeObstacle = true;
             }
             CarControllerBA tempCar = hitRay.transform.GetComponent<CarControllerBA>();
             if (tempCar != null)
             {
-                tempSl.isCar = true;
-                tempSl.velocityObject = tempCar.CurrentSpeed;
+                frontSideRightInfo.isCar = true;
+                frontSideRightInfo.velocityObject = tempCar.CurrentSpeed;
             }
             else
             {
-                tempSl.isCar = false;
-                tempSl.velocityObject = 0;
+                frontSideRightInfo.isCar = false;
+                frontSideRightInfo.velocityObject = 0;
             }
-            infRightRay.Add(tempSl);
+            infRightRay.Add(frontSideRightInfo);
         }
 
         
@@ -497,24 +497,24 @@ public abstract class BehaviorCarControl : AbstractBehaviorAIProducts
         {
             Debug.DrawRay(start, Quaternion.AngleAxis(m_controlSetting.rayCastSettings.angleLateralRayDistance, m_Transform.up) * fwd * m_controlSetting.rayCastSettings.LateralRayDistance, Color.red);
             flagAvoidObstacle++;
-            RayCastInfo tempF = new RayCastInfo();
+            RayCastInfo lateralLeftInfo = new RayCastInfo();
 
-            tempF.distance = hitRay.distance;
-            tempF.avoidSenstivity = Mathf.Lerp(-1 * m_controlSetting.m_MaxAngleTurn * 1 / 2, 0, hitRay.distance / m_controlSetting.rayCastSettings.LateralRayDistance);
-            tempF.positionObstacle = hitRay.point;
-            tempF.nearObstacle = false;
-            tempF.closeObstacle = false;
-            tempF.typeRayCast = TypeRayCast.LateralRayCast;
-            tempF.sideRay = SideRay.LeftRay; 
+            lateralLeftInfo.distance = hitRay.distance;
+            lateralLeftInfo.avoidSenstivity = Mathf.Lerp(-1 * m_controlSetting.m_MaxAngleTurn * 1 / 2, 0, hitRay.distance / m_controlSetting.rayCastSettings.LateralRayDistance);
+            lateralLeftInfo.positionObstacle = hitRay.point;
+            lateralLeftInfo.nearObstacle = false;
+            lateralLeftInfo.closeObstacle = false;
+            lateralLeftInfo.typeRayCast = TypeRayCast.LateralRayCast;
+            lateralLeftInfo.sideRay = SideRay.LeftRay; 
             half_DistanceRay = m_controlSetting.rayCastSettings.LateralRayDistance / 2;
             closeThreshold_DistanceRay = m_controlSetting.rayCastSettings.LateralRayDistance / 3 + half_DistanceRay;
             if (hitRay.distance > closeThreshold_DistanceRay)
             {
-                tempF.nearObstacle = true;
+                lateralLeftInfo.nearObstacle = true;
             }
             else
             {
-                tempF.closeObstacle = true;
+                lateralLeftInfo.closeObstacle = true;
             }
             CarControllerBA tempCar = null;
             if (hitRay.transform.GetComponent<CarControllerBA>())
@@ -525,50 +525,50 @@ public abstract class BehaviorCarControl : AbstractBehaviorAIProducts
             
             if (tempCar != null)
             {
-                tempF.isCar = true;
-                tempF.velocityObject = tempCar.CurrentSpeed;
+                lateralLeftInfo.isCar = true;
+                lateralLeftInfo.velocityObject = tempCar.CurrentSpeed;
             }
             else
             {
-                tempF.isCar = false;
-                tempF.velocityObject = 0;
+                lateralLeftInfo.isCar = false;
+                lateralLeftInfo.velocityObject = 0;
             }
-            infLeftRay.Add(tempF);
+            infLeftRay.Add(lateralLeftInfo);
         }
         if (Physics.Raycast(start, Quaternion.AngleAxis(-1 * m_controlSetting.rayCastSettings.angleLateralRayDistance, m_Transform.up) * fwd, out hitRay,m_controlSetting.rayCastSettings.LateralRayDistance, ignorelayerMask)) 
         {     
             Debug.DrawRay(start, Quaternion.AngleAxis(-1 * m_controlSetting.rayCastSettings.angleLateralRayDistance, m_Transform.up) * fwd * m_controlSetting.rayCastSettings.LateralRayDistance, Color.red);
             flagAvoidObstacle++;
-            RayCastInfo tempFR = new RayCastInfo();
-            tempFR.distance = hitRay.distance;
-            tempFR.avoidSenstivity = Mathf.Lerp(m_controlSetting.m_MaxAngleTurn * 1 / 2, 0, hitRay.distance / m_controlSetting.rayCastSettings.LateralRayDistance);
-            tempFR.positionObstacle = hitRay.point;
-            tempFR.nearObstacle = false;
-            tempFR.closeObstacle = false;
-            tempFR.typeRayCast = TypeRayCast.LateralRayCast; 
-            tempFR.sideRay = SideRay.RightRay;
+            RayCastInfo lateralRightInfo = new RayCastInfo();
+            lateralRightInfo.distance = hitRay.distance;
+            lateralRightInfo.avoidSenstivity = Mathf.Lerp(m_controlSetting.m_MaxAngleTurn * 1 / 2, 0, hitRay.distance / m_controlSetting.rayCastSettings.LateralRayDistance);
+            lateralRightInfo.positionObstacle = hitRay.point;
+            lateralRightInfo.nearObstacle = false;
+            lateralRightInfo.closeObstacle = false;
+            lateralRightInfo.typeRayCast = TypeRayCast.LateralRayCast; 
+            lateralRightInfo.sideRay = SideRay.RightRay;
             half_DistanceRay = m_controlSetting.rayCastSettings.LateralRayDistance / 2;
             closeThreshold_DistanceRay = m_controlSetting.rayCastSettings.LateralRayDistance / 3 + half_DistanceRay;
             if (hitRay.distance > closeThreshold_DistanceRay)
             {
-                tempFR.nearObstacle = true;
+                lateralRightInfo.nearObstacle = true;
             }
             else
             {
-                tempFR.closeObstacle = true;
+                lateralRightInfo.closeObstacle = true;
             }
             CarControllerBA tempCar = hitRay.transform.GetComponent<CarControllerBA>();
             if (tempCar != null)
             {
-                tempFR.isCar = true;
-                tempFR.velocityObject = tempCar.CurrentSpeed;
+                lateralRightInfo.isCar = true;
+                lateralRightInfo.velocityObject = tempCar.CurrentSpeed;
             }
             else
             {
-                tempFR.isCar = false;
-                tempFR.velocityObject = 0;
+                lateralRightInfo.isCar = false;
+                lateralRightInfo.velocityObject = 0;
             }
-            infRightRay.Add(tempFR);
+            infRightRay.Add(lateralRightInfo);
         }
 
         if (flagAvoidObstacle != 0)
