@@ -232,14 +232,14 @@ public partial class ItemsManager : MonoBehaviour {
         initialTime = Time.time;
         Rigidbody rgbd = GetComponent<Rigidbody> ();
         Vector3 dir = rgbd.velocity.normalized;
-        float a = rgbd.velocity.magnitude;
+        float speed = rgbd.velocity.magnitude;
 
         carController.StoppedCar = true;
         carController.FinishRace = true;
         rotate = true;
         // The car keeps its heading, but its speed becomes 50 times larger while it spins for
         // rotateDuration.
-        GetComponent<Rigidbody> ().velocity = dir * a * 50;
+        GetComponent<Rigidbody> ().velocity = dir * speed * 50;
         yield return new WaitForSeconds (rotateDuration);
         carController.StoppedCar = false;
         carController.FinishRace = raceCarController.endKartRace;
