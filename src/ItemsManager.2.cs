@@ -327,8 +327,8 @@ public partial class ItemsManager : MonoBehaviour {
             sum[i] = sum[i - 1] + items[i].probability;
             frec[i] = 0;
         }
-        int l = 1000;
-        for (int i = 0; i < l; i++) {
+        int samples = 1000;
+        for (int i = 0; i < samples; i++) {
             int rnd = Random.Range (1, 101);
             int j = 0;
             while (sum[j] < rnd && j < items.Count - 1) {
@@ -337,18 +337,18 @@ public partial class ItemsManager : MonoBehaviour {
             frec[j]++;
         }
 
-        int min = frec.Max ();
-        int max = frec.Min ();
-        int half = (min + max) >> 1;
+        int upper = frec.Max ();
+        int lower = frec.Min ();
+        int half = (upper + lower) >> 1;
 
         if (Random.Range (0, 1) > 0.1f) {
-            max = half;
+            lower = half;
         }
 
         List<int> result = new List<int> ();
 
         for (int i = 0; i < items.Count; i++) {
-            if (frec[i] >= max && frec[i] <= min) {
+            if (frec[i] >= lower && frec[i] <= upper) {
                 result.Add (i);
             }
         }
