@@ -301,10 +301,10 @@ public class ItemMelon : Item
     #region METHODS
     public override void DestroyEffect()
     {
-        GameObject t = Instantiate(explosionPrefab, transform.position, new Quaternion()).gameObject;
+        GameObject explosion = Instantiate(explosionPrefab, transform.position, new Quaternion()).gameObject;
 
         // Spawning makes the explosion appear on clients as well.
-        if (isNetworkActive) NetworkServer.Spawn(t);
+        if (isNetworkActive) NetworkServer.Spawn(explosion);
 
         Destroy(gameObject);
     }
