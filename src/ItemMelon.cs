@@ -316,9 +316,9 @@ public class ItemMelon : Item
     /// </summary>
     private void CorrectHeight()
     {
-        Vector3 fwd = transform.TransformDirection(Vector3.down);
+        Vector3 dirToCheck = transform.TransformDirection(Vector3.down);
 
-        if (Physics.Raycast(transform.position, fwd, out hit, 10, terrainLayer))
+        if (Physics.Raycast(transform.position, dirToCheck, out hit, 10, terrainLayer))
         {
             Debug.DrawLine(transform.position, hit.point, Color.red);
 
