@@ -299,7 +299,7 @@ public class ItemCoco : Item {
     {
         Vector3 dirToCheck = transform.TransformDirection(Vector3.down);
 
-        if (Physics.Raycast(transform.position, dirToCheck, out hit, 10f, (int)terrainLayer ))
+        if (Physics.Raycast(transform.position, dirToCheck, out hit, 10f, terrainLayer ))
         {              
             Debug.DrawLine(transform.position, hit.point, Color.red);
 
