@@ -254,7 +254,7 @@ public class ItemCoco : Item {
             {
                 speed = auxSpeed + 20f;
             }
-            rb.velocity = new Vector3(direction.x, direction.y, direction.z) * speed;
+            rb.velocity = direction * speed;
 
             // The first retarget happens 0.2 s after launch, then every delayToCheck seconds.
             InvokeRepeating("Check", 0.2f, delayToCheck);
