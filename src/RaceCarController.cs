@@ -243,12 +243,12 @@ public class RaceCarController : MonoBehaviour
         // Neighbors[1].
         if (previousWaypointNode.hasNeighbors && isUserController)
         {
-            Vector3 a = (previousWaypointNode.Neighbors[0].Value.position - previousNode);
-            Vector3 b=  (previousWaypointNode.Neighbors[1].Value.position - previousNode);
+            Vector3 toNeighbor0 = (previousWaypointNode.Neighbors[0].Value.position - previousNode);
+            Vector3 toNeighbor1=  (previousWaypointNode.Neighbors[1].Value.position - previousNode);
             Vector3 forward = car_controller.transform.forward;
-            float dot_a = Vector3.Dot(forward, a);
-            float dot_b = Vector3.Dot(forward, b);
-            CurrentNodeWayPoint = (dot_a <= dot_b) ? previousWaypointNode.Neighbors[1] : previousWaypointNode.Neighbors[0];
+            float dotNeighbor0 = Vector3.Dot(forward, toNeighbor0);
+            float dotNeighbor1 = Vector3.Dot(forward, toNeighbor1);
+            CurrentNodeWayPoint = (dotNeighbor0 <= dotNeighbor1) ? previousWaypointNode.Neighbors[1] : previousWaypointNode.Neighbors[0];
             currentNode = currentNodeWayPoint.Value.position;
 
             UpdateCurrentAndPreviousNodes();
