@@ -143,9 +143,9 @@ public class RaceCarController : MonoBehaviour
         Transform car_controller_trans = car_controller.transform;
         Vector3 forwardNodes = currentNode - previousNode;
            
-        float dot = Vector3.Dot((car_controller_trans.forward), (forwardNodes));
-        float dot2 = Vector3.Dot((car_controller_trans.position - previousNode), (forwardNodes));
-        return (dot < 0 || dot2 < 0);
+        float dotFacing = Vector3.Dot((car_controller_trans.forward), (forwardNodes));
+        float dotPosition = Vector3.Dot((car_controller_trans.position - previousNode), (forwardNodes));
+        return (dotFacing < 0 || dotPosition < 0);
     }
 
     void UpdateCurrentAndPreviousNodes()
