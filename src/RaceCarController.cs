@@ -258,8 +258,7 @@ public class RaceCarController : MonoBehaviour
 
     void LookCarForward(Vector3 relativePosToLook)
     {
-        Quaternion rotation = Quaternion.LookRotation(relativePosToLook);
-        transform.rotation = rotation;
+        transform.rotation = Quaternion.LookRotation(relativePosToLook);
         
     }
 
@@ -301,9 +300,7 @@ public class RaceCarController : MonoBehaviour
         Vector3 dirNode = next - previous;
         Vector3 norDirNode = dirNode.normalized;
 
-        Vector3 vectorA = dirNode;
-
-        float distanceRestart = Mathf.Min(vectorA.magnitude, Mathf.Max(0, Vector3.Dot(transform.position - previous, norDirNode)));
+        float distanceRestart = Mathf.Min(dirNode.magnitude, Mathf.Max(0, Vector3.Dot(transform.position - previous, norDirNode)));
 
         transform.position = previous + distanceRestart * norDirNode;
 
