@@ -51,9 +51,9 @@ public class ShareRanking : MonoBehaviour
 
         Vigenere vig = new Vigenere(nombreTxT, Key.ToLower().Substring(0, Mathf.Min(longi, Key.Length)));
 
-        string c = vig.Code();
-        print("GPRE KAR R " + c);
-        form.AddField("sms", "GPRE KAR R " + c);
+        string coded = vig.Code();
+        print("GPRE KAR R " + coded);
+        form.AddField("sms", "GPRE KAR R " + coded);
         StartCoroutine("AskWebservice");
     }
 
@@ -147,14 +147,14 @@ public class ShareRanking : MonoBehaviour
 
         Vigenere vig = new Vigenere(nombreTxT, Key.ToLower().Substring(0, Mathf.Min(longi, Key.Length)));
 
-        string c = vig.Code();
-        print("GPRE KAR R " + c);
+        string coded = vig.Code();
+        print("GPRE KAR R " + coded);
         #endregion
 
         //Code JSON with #JsonNode
         #region Code the JASON of the game proces
 
-        string msg = "GPRE KAR R " + c;
+        string msg = "GPRE KAR R " + coded;
 
         var jsonToSend = new JSONObject();
         jsonToSend.Add("sms", msg);
