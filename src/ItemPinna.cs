@@ -180,7 +180,7 @@ public class ItemPinna : Item
 
     public override void DestroyEffect()
     {
-        GameObject newEffect = Instantiate(explosionPrefab, transform.position, new Quaternion()).gameObject;
+        Instantiate(explosionPrefab, transform.position, new Quaternion());
         Destroy(gameObject);
     }
     #endregion
