@@ -167,7 +167,7 @@ public class ItemPinna : Item
 
     public override void Fire()
     {
-        AudioManager.instance.PlayItemSound(itemsManager.audioSource, 5, false);
+        AudioManager.instance.PlayItemSound(itemsManager.audioSource, (int)ItemType.PINNA, false);
 
         // After 0.5 s the rise starts, and 0.4 s later the item detaches from the car.
         Invoke("TurnOnItem", .5f);
