@@ -55,7 +55,7 @@ public class CameraController : MonoBehaviour
 
     int up_down = 0;
 
-    float z_current_rotation_diff = 0f;
+    float x_current_rotation_diff = 0f;
 
     Transform look_point;
     Vector3 ref_velocity = Vector3.zero;
@@ -187,20 +187,20 @@ public class CameraController : MonoBehaviour
 
         //UP AND DOWN MOVEMENT
 
-        float z_current_rotation = car.transform.eulerAngles.x;
+        float x_current_rotation = car.transform.eulerAngles.x;
 
         // DeltaAngle maps the 0–360 car pitch to −180..180, so for example 350° becomes −10°.
-        z_current_rotation_diff = Mathf.DeltaAngle(0, z_current_rotation);
+        x_current_rotation_diff = Mathf.DeltaAngle(0, x_current_rotation);
 
 
         // A negative pitch means the nose is up.
-        if (z_current_rotation_diff < -up_threshold)
+        if (x_current_rotation_diff < -up_threshold)
         {//the car is turning up (UP)
             up_down = 1;
         }
         else
         {
-            if (z_current_rotation_diff > down_threshold)
+            if (x_current_rotation_diff > down_threshold)
             {//the car is turning down (DOWN)
                 up_down = 2;
             }
