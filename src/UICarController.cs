@@ -190,13 +190,13 @@ public class UICarController : MonoBehaviour
        switch(UIManager.instance.SelectedMode)
         {
             case RaceMode.SinglePlayer:
-                foreach (GameObject tmp in singlePlayerUI) tmp.SetActive(true);
+                foreach (GameObject control in singlePlayerUI) control.SetActive(true);
                 break;
             case RaceMode.TimeTrial:
-                foreach (GameObject tmp in timeTrialUI) tmp.SetActive(true);
+                foreach (GameObject control in timeTrialUI) control.SetActive(true);
                 break;
             case RaceMode.MultiPlayer:
-                foreach (GameObject tmp in multiplayerUI) tmp.SetActive(true);
+                foreach (GameObject control in multiplayerUI) control.SetActive(true);
                 break;
         }
     }
