@@ -153,12 +153,12 @@ public class BehaviorEasyCarControl : BehaviorCarControl
 
             // now sent the input to the car controller:
             
-            Vector3 localTarget2 = m_Transform.InverseTransformPoint(targetPos);
+            Vector3 localTarget = m_Transform.InverseTransformPoint(targetPos);
 
             // Steering uses the avoidance angle while an obstacle is active, else the bearing to the
             // target. It flips sign when reversing so that backing up turns the right way.
             float steer = Mathf.Clamp(
-                                      (flagAvoidObstacle != 0 ? turnAngle : Mathf.Atan2(localTarget2.x, localTarget2.z) * Mathf.Rad2Deg) *
+                                      (flagAvoidObstacle != 0 ? turnAngle : Mathf.Atan2(localTarget.x, localTarget.z) * Mathf.Rad2Deg) *
                                       m_controlSetting.m_SteerSensitivity,
                                       -1, 1)*Mathf.Sign(m_CarController.CurrentSpeed);
 
