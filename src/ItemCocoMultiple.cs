@@ -39,7 +39,7 @@ public class ItemCocoMultiple : Item {
 
         for (int i = 0; i < 3; i++)
         {
-            itemsList.Add(Instantiate(GameStore.instance.items_prefab[2]).GetComponent<ItemCoco>());
+            itemsList.Add(Instantiate(GameStore.instance.items_prefab[(int)ItemType.COCO]).GetComponent<ItemCoco>());
             // Each coconut takes slot i, so the support needs at least three targets.
             itemsList[i].supportPosition = (SupportPosition)i;
             itemsList[i].itemMultiple = this;

@@ -23,7 +23,7 @@ public class ItemManchaMultiple : Item
 
     public override void Fire()
     {
-        mancha = Instantiate(GameStore.instance.items_prefab[8]).GetComponent<ItemManchaDeAceite>();
+        mancha = Instantiate(GameStore.instance.items_prefab[(int)ItemType.MANCHA_DE_ACEITE]).GetComponent<ItemManchaDeAceite>();
         mancha.itemManchaMultiple = this;
         mancha.Initialize(itemsManager);
 

@@ -25,9 +25,9 @@ public class ItemVelocimetroMultiple : Item {
     public override void Initialize (ItemsManager itemsManager) {
         base.Initialize (itemsManager);
         for (int i = 0; i < 3; i++) {
-            // Prefab index 6 is the one this code takes as the single boost. Each child gets the
-            // same manager and a back-reference so it skips the shared cleanup.
-            velocimetros.Add (Instantiate (GameStore.instance.items_prefab[6]).GetComponent<ItemVelocimetro> ());
+            // Each child is a single boost. It gets the same manager and a back-reference so it
+            // skips the shared cleanup.
+            velocimetros.Add (Instantiate (GameStore.instance.items_prefab[(int)ItemType.VELOCIMETRO]).GetComponent<ItemVelocimetro> ());
             velocimetros[i].Initialize (itemsManager);
             velocimetros[i].itemVelocimetroMultiple = this;
         }
