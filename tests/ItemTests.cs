@@ -78,7 +78,7 @@ public class ItemTests : IDisposable
         store.eighth_pos_items = tables[7];
     }
 
-    // Job 8: a box gives the player its place's item through the roulette; an AI kart gets (and fires) its own after 3 s.
+    // A box gives the player its place's item through the roulette; an AI kart gets (and fires) its own after 3 s.
     [Fact]
     public void Item_box_gives_the_player_its_places_item_through_the_items_UI_and_an_AI_kart_one_after_3_s()
     {
@@ -121,7 +121,7 @@ public class ItemTests : IDisposable
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 9, bomb and force field: an AI's bomb stops every other kart after 3 s but skips the boosted player in its field.
+    // Bomb and force field: an AI's bomb stops every other kart after 3 s but skips the boosted player in its field.
     [Fact]
     public void Bomb_stops_the_other_karts_but_not_the_one_in_a_force_field_which_also_boosts_it()
     {
@@ -157,7 +157,7 @@ public class ItemTests : IDisposable
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 9, box: the box an AI kart drops behind it stops the player who runs into it.
+    // Box: the box an AI kart drops behind it stops the player who runs into it.
     [Fact]
     public void Box_dropped_by_a_kart_stops_the_kart_that_runs_into_it()
     {
@@ -184,7 +184,7 @@ public class ItemTests : IDisposable
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 9, coconut and melon: one press arms it on the support, the target run launches it, and it stops the kart ahead
+    // Coconut and melon: one press arms it on the support, the target run launches it, and it stops the kart ahead
     // (the melon from a kart at 5, so launched at an ordinary 25).
     [Theory]
     [InlineData(ItemType.COCO, 15f)]
@@ -222,7 +222,7 @@ public class ItemTests : IDisposable
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 9, triples, and SupportOfItems' firing order (last loaded slot first) and AdjustPositions (re-centring the rest).
+    // Triples: SupportOfItems' firing order (last loaded slot first) and AdjustPositions (re-centring the rest).
     [Theory]
     [InlineData(ItemType.COCO_MULTIPLE)]
     [InlineData(ItemType.MELON_MULTIPLE)]
@@ -261,7 +261,7 @@ public class ItemTests : IDisposable
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 9, magnet: once its field is on, it takes the item of the kart it touches and shows it in the player's UI.
+    // Magnet: once its field is on, it takes the item of the kart it touches and shows it in the player's UI.
     [Fact]
     public void Magnet_steals_the_item_of_the_kart_it_touches()
     {
@@ -288,7 +288,7 @@ public class ItemTests : IDisposable
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 9, magnet: an AI kart's magnet switches on, takes the player's partly fired triple with its
+    // Magnet: an AI kart's magnet switches on, takes the player's partly fired triple with its
     // HUD, and the AI kart then gets that triple.
     [Fact]
     public void AI_magnet_steals_a_partly_fired_triple_and_gets_it()
@@ -310,7 +310,7 @@ public class ItemTests : IDisposable
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 9, oil: the slick (or each of the three) dropped behind the player spins the kart that follows.
+    // Oil: the slick (or each of the three) dropped behind the player spins the kart that follows.
     [Theory]
     [InlineData(ItemType.MANCHA_DE_ACEITE)]
     [InlineData(ItemType.MANCHA_DE_ACEITE_MULTIPLE)]
@@ -348,7 +348,7 @@ public class ItemTests : IDisposable
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 9, oil: only the first kart over a slick skids; the one close behind it drives on.
+    // Oil: only the first kart over a slick skids; the one close behind it drives on.
     [Fact]
     public void Oil_spins_only_the_first_kart_over_it()
     {
@@ -368,7 +368,7 @@ public class ItemTests : IDisposable
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 9, pinna: it rises ahead of the thrower and drops on the kart in first place.
+    // Pinna: it rises ahead of the thrower and drops on the kart in first place.
     [Fact]
     public void Pinna_lands_on_the_race_leader()
     {
@@ -388,7 +388,7 @@ public class ItemTests : IDisposable
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 9, boost: each boost (one, or the triple's three) lifts the cap and the kart passes its normal top speed.
+    // Boost: each boost (one, or the triple's three) lifts the cap and the kart passes its normal top speed.
     [Theory]
     [InlineData(ItemType.VELOCIMETRO)]
     [InlineData(ItemType.VELOCIMETRO_MULTIPLE)]
@@ -420,7 +420,7 @@ public class ItemTests : IDisposable
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 9, impulse pad: a kart on the pad gets impulse/mass of speed along its heading.
+    // Impulse pad: a kart on the pad gets impulse/mass of speed along its heading.
     [Fact]
     public void Impulse_pad_pushes_the_kart_along_its_heading()
     {

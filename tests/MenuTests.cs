@@ -28,7 +28,7 @@ public class MenuTests : SceneTests
         return p;
     }
 
-    // Job 12: the server list fills from the LAN broadcast, a row fills the address; TrimIP leaves the prefix.
+    // The server list fills from the LAN broadcast, a row fills the address; TrimIP leaves the prefix.
     [Fact]
     public void Server_list_fills_from_broadcast_and_a_row_or_TrimIP_fills_the_address()
     {
@@ -69,7 +69,7 @@ public class MenuTests : SceneTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 13: SelectProfile highlights and loads one profile; the garage shows it and the showcase turns.
+    // SelectProfile highlights and loads one profile; the garage shows it and the showcase turns.
     [Fact]
     public void Selecting_a_profile_loads_it_into_the_garage_whose_showcase_rotates()
     {
@@ -160,7 +160,7 @@ public class MenuTests : SceneTests
         return MD5.Desencriptar(read.Text);
     }
 
-    // Job 14: off Android the purchase shows a QR of the encrypted request; a wrong code is refused, the game's own code pays.
+    // Off Android the purchase shows a QR of the encrypted request; a wrong code is refused, the game's own code pays.
     [Theory]
     [InlineData(false, "8022|GPRE", 100)]
     [InlineData(true, "8023|GAM", 250)]
@@ -192,7 +192,7 @@ public class MenuTests : SceneTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 14: on Android the SMS goes to a phone with no service: the failed send adds no points and falls back to the QR, whose code pays.
+    // On Android the SMS goes to a phone with no service: the failed send adds no points and falls back to the QR, whose code pays.
     [Fact]
     public void Buying_points_on_an_Android_phone_without_service_falls_back_to_the_QR()
     {
@@ -215,7 +215,7 @@ public class MenuTests : SceneTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 15: a time-trial record is shared through both paths; a better time moves it down; no portal, an error panel.
+    // A time-trial record is shared through both paths; a better time moves it down; no portal, an error panel.
     [Fact]
     public async System.Threading.Tasks.Task Sharing_the_ranking_shows_the_portal_table_and_reports_a_lost_connection()
     {

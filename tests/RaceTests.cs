@@ -41,7 +41,7 @@ public class RaceTests : SceneTests
         return (int.Parse(m.Groups[1].Value) * 60 + int.Parse(m.Groups[2].Value)) * 100 + int.Parse(m.Groups[3].Value);
     }
 
-    // Job 1: the single-player race from the countdown to the end panel.
+    // The single-player race from the countdown to the end panel.
     [Fact]
     public void Single_race_runs_from_countdown_to_end_panel()
     {
@@ -84,7 +84,7 @@ public class RaceTests : SceneTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 2: a time-trial race stores its record in the profile and the save file.
+    // A time-trial race stores its record in the profile and the save file.
     [Fact]
     public void Time_trial_stores_its_record_in_profile_and_save_file()
     {
@@ -104,7 +104,7 @@ public class RaceTests : SceneTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 3: a hosted race ends through the network paths; laps and position reach the HUD through the SyncVar hooks.
+    // A hosted race ends through the network paths; laps and position reach the HUD through the SyncVar hooks.
     [Fact]
     public void Hosted_network_race_ends_with_HUD_set_by_SyncVar_hooks()
     {
@@ -135,7 +135,7 @@ public class RaceTests : SceneTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 4: keyboard throttle, steering, the brake key, and R resets the kart only when it is slow.
+    // Keyboard throttle, steering, the brake key, and R resets the kart only when it is slow.
     [Fact]
     public void Keyboard_drives_steers_brakes_and_resets_when_slow()
     {
@@ -173,7 +173,7 @@ public class RaceTests : SceneTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 4: touch driving through UICarController: accelerate while turning, then brake into reverse.
+    // Touch driving through UICarController: accelerate while turning, then brake into reverse.
     [Fact]
     public void Touch_controls_accelerate_turn_and_brake_to_reverse()
     {
@@ -201,7 +201,7 @@ public class RaceTests : SceneTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 5: a wrong-way or upside-down kart is put back on its segment after 3 s.
+    // A wrong-way or upside-down kart is put back on its segment after 3 s.
     [Theory]
     [InlineData(270f, 0f)]
     [InlineData(90f, 180f)]
@@ -220,7 +220,7 @@ public class RaceTests : SceneTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 5: short wrong-way spells, each righted before 3 s, do not add up to a reset.
+    // Short wrong-way spells, each righted before 3 s, do not add up to a reset.
     [Fact]
     public void Short_wrong_way_spells_do_not_add_up_to_a_reset()
     {
@@ -239,7 +239,7 @@ public class RaceTests : SceneTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 6: an AI kart steers around a wall on its line (DrawingRays, avoidance angle) and keeps to the route.
+    // An AI kart steers around a wall on its line (DrawingRays, avoidance angle) and keeps to the route.
     [Fact]
     public void AI_kart_steers_around_an_obstacle_and_follows_the_route()
     {
@@ -264,7 +264,7 @@ public class RaceTests : SceneTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 6: beyond Easy (here Normal) the AI karts are built with that difficulty's settings and drive.
+    // Beyond Easy (here Normal) the AI karts are built with that difficulty's settings and drive.
     [Fact]
     public void AI_karts_drive_beyond_easy_difficulty()
     {
@@ -278,7 +278,7 @@ public class RaceTests : SceneTests
         Assert.True(Vector3.Distance(ai.transform.position, p0) > 20, "the AI kart did not drive");
     }
 
-    // Job 7: the standard-assets CarAIControl turns and drives its car to its target.
+    // The standard-assets CarAIControl turns and drives its car to its target.
     [Fact]
     public void Standard_assets_AI_drives_its_car_to_the_target()
     {
@@ -300,7 +300,7 @@ public class RaceTests : SceneTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 10: off-road lowers the caps, a boost lifts them over the strip, and back on the road they return to normal.
+    // Off-road lowers the caps, a boost lifts them over the strip, and back on the road they return to normal.
     [Fact]
     public void Off_road_slows_the_kart_and_a_boost_lifts_the_caps_until_it_ends()
     {
@@ -332,7 +332,7 @@ public class RaceTests : SceneTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 11: skid marks on wheel-spin, engine pitch with speed, the driver's animation with steering, the chase camera and rear view.
+    // Skid marks on wheel-spin, engine pitch with speed, the driver's animation with steering, the chase camera and rear view.
     [Fact]
     public void Skids_engine_pitch_driver_animation_and_camera_follow_the_drive()
     {

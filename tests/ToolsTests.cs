@@ -16,7 +16,7 @@ public class ToolsTests : SceneTests
         return go;
     }
 
-    // Job 16: Protection as it stands destroys itself on load, so the trial counter never runs nor shows its dialog.
+    // Protection as it stands destroys itself on load, so the trial counter never runs nor shows its dialog.
     [Fact]
     public void Protection_as_it_stands_removes_itself_and_the_trial_counter_stays()
     {
@@ -43,7 +43,7 @@ public class ToolsTests : SceneTests
         Assert.Equal(100, save.data_to_save.timeCounter);
     }
 
-    // Job 16: what SaveManager.Save writes, the next scene loads into every profile before its first save.
+    // What SaveManager.Save writes, the next scene loads into every profile before its first save.
     [Fact]
     public void Save_file_round_trips_through_a_new_scene()
     {
@@ -74,7 +74,7 @@ public class ToolsTests : SceneTests
         Assert.Equal((321, 340, 4, 1), (data.profile_data_list[0].points, data.profile_data_list[1].points, data.profile_data_list[1].gas, data.selected_profile));
     }
 
-    // Job 17: the credits roll up and InitializeCredits restarts them from the top at the same pace.
+    // The credits roll up and InitializeCredits restarts them from the top at the same pace.
     [Fact]
     public void Credits_roll_and_restart_from_the_start()
     {
@@ -98,7 +98,7 @@ public class ToolsTests : SceneTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // Job 17: the scene's FPS counter shows the frame rate and its colour; the hardware panel shows its report and toggles on F1; GCCollector reads and collects.
+    // The scene's FPS counter shows the frame rate and its colour; the hardware panel shows its report and toggles on F1; GCCollector reads and collects.
     [Fact]
     public void FPS_hardware_panel_and_GC_collector_run_in_the_scene()
     {
@@ -154,7 +154,7 @@ public class ToolsTests : SceneTests
         Assert.Equal(colours[expected], text.color);
     }
 
-    // Job 17: the ProBuilder demo highlights, in blue, the one plane face nearest to the moving object.
+    // The ProBuilder demo highlights, in blue, the one plane face nearest to the moving object.
     [Fact]
     public void Highlight_picks_the_nearest_face()
     {
