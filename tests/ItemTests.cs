@@ -447,7 +447,7 @@ public class ItemTests : IDisposable
         Assert.Empty(Host.Exceptions);
     }
 
-    // Rule: selectItemByProbabilities draws each entry in proportion to its probability, never one at 0.
+    // selectItemByProbabilities draws each entry in proportion to its probability, never one at 0.
     [Fact]
     public void Item_draws_follow_the_table_probabilities()
     {
@@ -469,7 +469,7 @@ public class ItemTests : IDisposable
         Assert.Empty(Host.Exceptions);
     }
 
-    // Rule: in a networked race, SelectItemByPos spreads each place over its share of the eight position tables.
+    // In a networked race, SelectItemByPos spreads each place over its share of the eight position tables.
     [Theory]
     [InlineData(3, "1,2,3|4,5,6|6,7,8")]
     [InlineData(4, "1,2|3,4|5,6|7,8")]

@@ -278,7 +278,7 @@ public class MenuTests : SceneTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // Rules: Vigenere shifts only charset characters, skipping the key over the rest, and Decode inverts Code.
+    // Vigenere shifts only charset characters, skipping the key over the rest, and Decode inverts Code.
     [Theory]
     [InlineData("abc", "b", "bcd")]
     [InlineData("9z", "b", "a0")]
@@ -290,7 +290,7 @@ public class MenuTests : SceneTests
         Assert.Equal(plain, new Vigenere(coded, seed).Decode());
     }
 
-    // Rules: MD5's cipher round-trips any UTF-8 text and hides it in Base64.
+    // MD5's cipher round-trips any UTF-8 text and hides it in Base64.
     [Theory]
     [InlineData("1234|Juego|8022|GPRE KAR ana/1/1/1")]
     [InlineData("Código ñandú")]

@@ -134,7 +134,7 @@ public class ToolsTests : SceneTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // Rules: FPS takes the last colour whose threshold is at or above the rate (50 here), else the first.
+    // FPS takes the last colour whose threshold is at or above the rate (50 here), else the first.
     [Theory]
     [InlineData(1000, 30, 15, 0)]
     [InlineData(100, 50, 15, 1)]
