@@ -206,9 +206,8 @@ namespace UnityEngine
                     if (f.IsDefined(typeof(NonSerializedAttribute)) || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
                     if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     var p = ti.CreateJsonPropertyInfo(f.FieldType, f.Name);
-                    var fi = f;
-                    p.Get = o => fi.GetValue(o);
-                    p.Set = (o, v) => fi.SetValue(o, v);
+                    p.Get = o => f.GetValue(o);
+                    p.Set = (o, v) => f.SetValue(o, v);
                     ti.Properties.Add(p);
                 }
             if (ti.CreateObject == null && !ti.Type.IsAbstract && !ti.Type.IsInterface)
