@@ -168,28 +168,22 @@ public partial class ItemsManager : MonoBehaviour {
             ItemType item = curretItemEnum;
             curretItemEnum = ItemType.NULL;
             Destroy (currentItem.gameObject);
-            if (availableItem == item) {
-                availableItem = ItemType.NULL;
-                if (isNetworkActive) {
-                    networkPlayerController.RpcHideItemsUI ();
-                } else if (!isIA) {
-                    UIManager.instance.HideItemsUI ();
-                }
+            // The one a live item still holds is cleared below, as an unused one is.
+            if (availableItem != item) {
+                return item;
+            }
+        }
+        if (HasAvailableItem ()) {
+            ItemType item = availableItem;
+            availableItem = ItemType.NULL;
+            if (isNetworkActive) {
+                networkPlayerController.RpcHideItemsUI ();
+            } else if (!isIA) {
+                UIManager.instance.HideItemsUI ();
             }
             return item;
         } else {
-            if (HasAvailableItem ()) {
-                ItemType item = availableItem;
-                availableItem = ItemType.NULL;
-                if (isNetworkActive) {
-                    networkPlayerController.RpcHideItemsUI ();
-                } else if (!isIA) {
-                    UIManager.instance.HideItemsUI ();
-                }
-                return item;
-            } else {
-                return ItemType.NULL;
-            }
+            return ItemType.NULL;
         }
     }
 
