@@ -36,8 +36,6 @@ public class NodeWayPoint : MonoBehaviour {
 
     private void Awake() {
         value = transform;
-        // Replaced at once by the random point beside the waypoint.
-        positionUnitSphere = value.position;
         GenerateRandomPosition();
         isVisited = false;
     }
